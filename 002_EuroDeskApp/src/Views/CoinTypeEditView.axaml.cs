@@ -1,0 +1,21 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+
+namespace EuroDesk.App.Views;
+
+/// <summary>
+/// Editor del tipo di moneta: un'unica pagina scorrevole con immagini,
+/// identificazione, descrizione, iscrizioni, riferimenti e note.
+/// </summary>
+public partial class CoinTypeEditView : UserControl
+{
+    /// <summary>
+    /// Built from the matching XAML; bindings assume a DataContext exposing HeaderTitle,
+    /// SaveCommand, etc.
+    /// </summary>
+    public CoinTypeEditView()
+    {
+        // Must run first: it loads the XAML tree, so the named controls and styles exist.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,88 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+using Avalonia.Data;
+using Avalonia.Interactivity;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.Input;
+using Avalonia.VisualTree;
+using EuroDesk.App.Converters;
+using EuroDesk.App.ViewModels;
+using EuroDesk.Core.Collections;
+
+namespace EuroDesk.App.Views;
+
+public partial class CollectionCoinEditView : UserControl
+{
+    private static readonly PathToBitmapConverter PathToBitmap = new PathToBitmapConverter();
+
+    /// <summary>
+    /// Builds one coin row: the details take the remaining width and the remove button keeps its
+    /// own size.
+    /// </summary>
+    private static Control BuildCoinRow()
+    {
+        var row = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("*,Auto"),
+            Margin = new Thickness(0, 3, 0, 3)
+        };
+
+        var details = new TextBlock
+        {
+            VerticalAlignment = VerticalAlignment.Center
+        };
+        Grid.SetColumn(details, 0);
+        // A resource observable keeps the brush following resource changes instead of reading it
+        // once.
+        details.Bind(TextBlock.ForegroundProperty, details.GetResourceObservable("TextPrimaryBrush"));
+
+        var country = new Run();
+        country.Bind(Run.TextProperty, new Binding("CountryName"));
+        details.Inlines!.Add(country);
+        // Plain spaces keep the four bound details apart on one line.
+        details.Inlines.Add(" ");
+
+        var year = new Run();
+        year.Bind(Run.TextProperty, new Binding("Year"));
+        details.Inlines.Add(year);
+        details.Inlines.Add(" ");
+
+        var value = new Run();
+        value.Bind(Run.TextProperty, new Binding("ValueLabel"));
+        details.Inlines.Add(value);
+        details.Inlines.Add(" ");
+
+        var mintMark = new Run();
+        mintMark.Bind(Run.TextProperty, new Binding("MintMark"));
+        details.Inlines.Add(mintMark);
+
+        row.Children.Add(details);
+
+        var remove = new Button
+        {
+            Content = "✕",
+            Padding = new Thickness(8, 4, 8, 4)
+        };
+        Grid.SetColumn(remove, 1);
+        remove.Classes.Add("ghost");
+        // The row's DataContext is the coin, so the command is taken from the nearest
+        // ItemsControl's DataContext, the edit view model. It resolves only once the row sits
+        // inside an ItemsControl.
+        remove.Bind(Button.CommandProperty, new Binding("DataContext." + nameof(CollectionCoinEditViewModel.RemoveCoinCommand))
+        {
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+            {
+                AncestorType = typeof(ItemsControl)
+            }
+        });
+        // An empty binding passes the row's own DataContext, the coin, as the parameter to
+        // RemoveCoinCommand.
+        remove.Bind(Button.CommandParameterProperty, new Binding());
+
+        row.Children.Add(remove);
+
+        return row;
+    }
+}

@@ -1,0 +1,9 @@
+namespace EuroDesk.Core.Product;
+
+public interface IProductConfigProvider
+{
+    /// <summary>
+    /// Returns the product configuration.
+    /// </summary>
+    ProductConfig Get();
+}
