@@ -34,7 +34,7 @@ public class DashboardService : IDashboardService
         // La collection est rattachée aux types du catalogue (AttachAsync) :
         // pas de join SQL entre bases distinctes.
         var collection = await _user.CollectionCoins.AsNoTracking()
-            .Where(c => c.Status == OwnershipStatus.InCollection)
+            .Where(c => c.Status == CoinStatus.Owned)
             .Include(c => c.Images)
             .ToListAsync(ct);
 

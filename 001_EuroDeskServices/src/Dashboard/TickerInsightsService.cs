@@ -1,3 +1,4 @@
+using EuroDesk.Core;
 using EuroDesk.Core.Dashboard;
 using EuroDesk.Core.Entities;
 using EuroDesk.Data;
@@ -50,7 +51,7 @@ public class TickerInsightsService : ITickerInsightsService
 
         // Commemoratives that carry a date (the year) feed the latest-year line.
         var commemoratives = types
-            .Where(t => t.Kind == CoinKind.Commemorative && t.DateFrom.HasValue).ToList();
+            .Where(t => t.Kind == CoinKind.Commemorative2Euro && t.DateFrom.HasValue).ToList();
         int? latestYear = commemoratives.Count > 0 ? commemoratives.Max(t => t.DateFrom) : null;
 
         var latestIn = commemoratives.Where(t => t.DateFrom == latestYear).ToList();

@@ -1,3 +1,4 @@
+using EuroDesk.Core;
 using EuroDesk.Core.Entities;
 using EuroDesk.Core.Trays;
 using EuroDesk.Data;
@@ -85,7 +86,7 @@ public class TrayService : ITrayService
     {
         var coins = await _db.CollectionCoins.AsNoTracking()
             .Include(c => c.Images)
-            .Where(c => c.Status == InventoryStatus.InCollection && c.TrayId == null)
+            .Where(c => c.Status == CoinStatus.Owned && c.TrayId == null)
             .OrderByDescending(c => c.CreatedAt)
             .ToListAsync(ct);
         await _resolver.AttachAsync(coins, ct);

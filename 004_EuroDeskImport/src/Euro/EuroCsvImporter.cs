@@ -93,7 +93,7 @@ public class EuroCsvImporter
                 "obverse" or "avers" => ImageSide.Obverse,
                 "reverse" or "revers" => ImageSide.Reverse,
                 "edge" or "tranche" => ImageSide.Edge,
-                _ => ImageSide.Overall,
+                _ => ImageSide.Other,
             };
             var rights = Get(row, "rights_status").Trim().ToLowerInvariant();
             var license = NullIfEmpty(Get(row, "license"));
@@ -127,7 +127,7 @@ public class EuroCsvImporter
         var cents = ParseInt(Get(row, "denomination_cents"));
         var kind = Get(row, "kind").ToLowerInvariant() switch
         {
-            "commemorative" or "commemorative2euro" or "commémorative" or "comm" => CoinKind.Commemorative,
+            "commemorative" or "commemorative2euro" or "commémorative" or "comm" => CoinKind.Commemorative2Euro,
             _ => CoinKind.Circulation,
         };
 

@@ -357,3 +357,49 @@ public class ValuationEntry
     public string? GradeAtValuation { get; set; }
     public string? Notes { get; set; }
 }
+
+public class CoinReference
+{
+    public Guid Id { get; set; } = Guid.NewGuid();
+    public Guid CoinTypeId { get; set; }
+    public CoinType CoinType { get; set; } = null!;
+    public string Catalogue { get; set; } = string.Empty; // KM, Numista
+    public string Reference { get; set; } = string.Empty;
+}
+
+/// <summary>
+/// The user's editorial layer over one catalogue type: a null field means "as in the catalogue".
+/// </summary>
+public class CatalogTypeOverride
+{
+    public Guid Id { get; set; } = Guid.NewGuid();
+    public Guid CoinTypeId { get; set; }
+    public string? Authority { get; set; }
+    public string? Tribe { get; set; }
+    public string? Denomination { get; set; }
+    public string? Material { get; set; }
+    public string? Mint { get; set; }
+    public string? Region { get; set; }
+    public string? TypeFormat { get; set; }
+    public decimal? WeightGrams { get; set; }
+    public decimal? DiameterMm { get; set; }
+    public int? AxisHours { get; set; }
+    public int? DateFrom { get; set; }
+    public int? DateTo { get; set; }
+    public string? ObverseLegend { get; set; }
+    public string? ObverseDescription { get; set; }
+    public string? ReverseLegend { get; set; }
+    public string? ReverseDescription { get; set; }
+    public string? FrenchDisplayDescription { get; set; }
+    public string? ReferencePrimary { get; set; }
+    public string? RicReference { get; set; }
+    public string? CrawfordReference { get; set; }
+    public string? Notes { get; set; }
+    public string? ObverseImagePath { get; set; }
+    public string? ObverseImageSha256 { get; set; }
+    public string? ReverseImagePath { get; set; }
+    public string? ReverseImageSha256 { get; set; }
+    public bool ObverseImageCleared { get; set; }
+    public bool ReverseImageCleared { get; set; }
+    public DateTime UpdatedAt { get; set; } = DateTime.UtcNow;
+}

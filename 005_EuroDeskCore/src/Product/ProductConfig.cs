@@ -1,0 +1,3 @@
+namespace EuroDesk.Core.Product;
+
+public class ProductConfig { }

@@ -1,0 +1,3 @@
+namespace EuroDesk.Core.Settings;
+
+public enum VisionProvider { None = 0 }
