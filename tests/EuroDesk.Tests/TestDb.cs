@@ -24,17 +24,21 @@ public sealed class TestDb : IDisposable
     public TestDb(params CoinType[] types)
     {
         Directory.CreateDirectory(Dir);
-        using (var legacy = new EuroDeskDbContext(new DbContextOptionsBuilder<EuroDeskDbContext>().UseSqlite("Data Source=" + CatalogPath).Options))
-        {
-            legacy.Database.Migrate();
-            legacy.CoinTypes.AddRange(types);
-            legacy.SaveChanges();
-        }
+        CreateCatalog(CatalogPath, types);
         Catalog = new CatalogDbContext(new DbContextOptionsBuilder<CatalogDbContext>().UseSqlite("Data Source=" + CatalogPath).Options);
         User = new UserDbContext(new DbContextOptionsBuilder<UserDbContext>().UseSqlite("Data Source=" + UserPath).Options);
         User.Database.EnsureCreated();
         Overrides = new EditorialOverrideService(User, Catalog);
         Resolver = new CoinTypeResolver(Catalog, Overrides);
+    }
+
+    /// <summary>A catalogue made by EuroDeskDbContext's migration, as the reference catalogue is.</summary>
+    public static void CreateCatalog(string path, params CoinType[] types)
+    {
+        using var legacy = new EuroDeskDbContext(new DbContextOptionsBuilder<EuroDeskDbContext>().UseSqlite("Data Source=" + path).Options);
+        legacy.Database.Migrate();
+        legacy.CoinTypes.AddRange(types);
+        legacy.SaveChanges();
     }
 
     public static CoinType Type(string country, int cents, int year, CoinKind kind = CoinKind.Circulation, string? theme = null, string? themeEn = null) => new()

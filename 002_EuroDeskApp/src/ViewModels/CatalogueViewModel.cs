@@ -105,7 +105,7 @@ public partial class CatalogueViewModel : ViewModelBase
         if (_presetCountry is { } c)
             SelectedCountry = CatalogTerms.Country(c) ?? c;
         if (_presetKind is { } k)
-            SelectedNature = k == CoinKind.Commemorative ? NatureCommemorative : NatureCirculation;
+            SelectedNature = k == CoinKind.Commemorative2Euro ? NatureCommemorative : NatureCirculation;
         _presetCountry = null;
         _presetKind = null;
     }
@@ -236,7 +236,7 @@ public partial class CatalogueViewModel : ViewModelBase
         CoinKind? kind = SelectedNature switch
         {
             var s when s == NatureCirculation => CoinKind.Circulation,
-            var s when s == NatureCommemorative => CoinKind.Commemorative,
+            var s when s == NatureCommemorative => CoinKind.Commemorative2Euro,
             _ => null,
         };
         return new CatalogueFilter(
@@ -452,7 +452,7 @@ public partial class CatalogueViewModel : ViewModelBase
         // The first non-null reference wins: primary, then KM number, then Numista number. An
         // empty string still counts as non-null and displays as a dash.
         DetailReference = Dash(t.ReferencePrimary ?? t.KmNumber ?? t.NumistaNumber);
-        DetailNature = t.Kind == CoinKind.Commemorative ? L.T("CatNatureCommemorativeSingular") : L.T("NatureCirculation");
+        DetailNature = t.Kind == CoinKind.Commemorative2Euro ? L.T("CatNatureCommemorativeSingular") : L.T("NatureCirculation");
         DetailObverseDescription = t.ObverseDescriptionLocalized;
         DetailReverseDescription = t.ReverseDescriptionLocalized;
 

@@ -4,7 +4,7 @@ using System.IO;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.Globalization;
-using FenviDex.Localization;
+using DeskSuite.Localization;
 using EuroDesk.App.Services;
 using EuroDesk.Core;
 using EuroDesk.Core.Catalogue;
@@ -407,7 +407,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     private static string NatureLabel(CoinKind k) => k switch
     {
         CoinKind.Circulation => L.T("NatureCirculation"),
-        CoinKind.Commemorative => L.T("CatNatureCommemorativeSingular"),
+        CoinKind.Commemorative2Euro => L.T("CatNatureCommemorativeSingular"),
         _ => L.T("NatureCirculation")
     };
 

@@ -63,7 +63,7 @@ public partial class CoinTypeListItem : ObservableObject
     private static string Nature(CoinKind k) => k switch
     {
         CoinKind.Circulation   => Services.L.T("NatureCirculation"),
-        CoinKind.Commemorative => Services.L.T("CatNatureCommemorativeSingular"),
+        CoinKind.Commemorative2Euro => Services.L.T("CatNatureCommemorativeSingular"),
         _                            => Services.L.T("NatureCirculation"),
     };
 }

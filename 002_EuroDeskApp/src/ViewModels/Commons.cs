@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using EuroDesk.Core.Models;
 using EuroDesk.Services;
-using EuroDesk.Services.MarketRatio;
 using System;
 
 namespace EuroDesk.App.ViewModels;
