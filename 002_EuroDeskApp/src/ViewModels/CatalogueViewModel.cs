@@ -500,14 +500,14 @@ public partial class CatalogueViewModel : ViewModelBase
 
     /// <summary>
     /// The item flag is updated only after the store call succeeds, so an exception leaves the
-    /// display unchanged. _wantedIds is not updated, so the next reload uses the set loaded at
-    /// startup.
+    /// display unchanged. _wantedIds follows it, so the next reload shows the new state.
     /// </summary>
     public async Task ToggleWishlistAsync(CoinTypeListItem item)
     {
         var newValue = !item.IsWanted;
         await _wishlist.SetWantedAsync(item.Id, newValue);
         item.IsWanted = newValue;
+        if (newValue) _wantedIds.Add(item.Id); else _wantedIds.Remove(item.Id);
     }
 
     public async Task DeleteTypeAsync(CoinTypeListItem item)

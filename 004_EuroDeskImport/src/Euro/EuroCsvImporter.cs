@@ -135,6 +135,7 @@ public class EuroCsvImporter
         {
             ExternalId = FirstNonEmpty(Get(row, "external_id"), code),
             SourceName = "Import CSV euro",
+            SourceUrl = Get(row, "source_url"), // the column is NOT NULL: "" when the CSV has no link
             Kind = kind,
             IssuingCountry = NullIfEmpty(Get(row, "country")),
             Ruler = NullIfEmpty(Get(row, "country")),
