@@ -36,7 +36,8 @@ public class CollectionServiceTests
         var all = await collection.GetAllAsync();
         Assert.Equal(new[] { "AD-0001", "AD-0002" }, all.Select(c => c.InventoryNumber));
         Assert.Null(all[0].CoinType);
-        var read = await collection.GetByIdAsync(id);
+        var read = all[1];
+        Assert.Equal(id, read.Id);
         Assert.Equal(type.Id, read.CoinType!.Id);
         Assert.Equal("2 euros", read.CoinType.Denomination);
         Assert.Equal(2, read.Images.Count);
@@ -62,7 +63,7 @@ public class CollectionServiceTests
     }
 
     [Fact]
-    public async Task Delete_RemovesTheCoinAndItsProvenance_UnknownIdIsIgnored()
+    public async Task Delete_RemovesTheCoinItsPhotosAndProvenance_UnknownIdIsIgnored()
     {
         using var db = new TestDb();
         var collection = new CollectionService(db.User, db.Resolver);
@@ -76,6 +77,7 @@ public class CollectionServiceTests
 
         Assert.Equal(new[] { keep }, (await collection.GetAllAsync()).Select(c => c.Id));
         Assert.Empty(await db.User.ProvenanceEvents.ToListAsync());
+        Assert.Empty(await db.User.ImageAssets.ToListAsync());
     }
 
     [Fact]

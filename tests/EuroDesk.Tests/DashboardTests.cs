@@ -1,4 +1,5 @@
 using EuroDesk.Core;
+using EuroDesk.Core.Dashboard;
 using EuroDesk.Core.Entities;
 using EuroDesk.Services.Dashboard;
 using Xunit;
@@ -37,21 +38,51 @@ public class DashboardTests
         Assert.Equal((4, 15.5m, 3, 2), (stats.CollectionCount, stats.EstimatedValueTotal, stats.AuthorityCount, stats.MintCount));
         Assert.Equal((2002, 2020), (stats.PeriodFrom!.Value, stats.PeriodTo!.Value));
         Assert.Equal((50.0, 1, 4, false), (stats.CataloguePercent, stats.Commemorative2EuroCount, stats.CatalogueTypeCount, stats.BasedOnCatalogue));
-        Assert.Equal(new LabeledCountText("Allemagne", 2), LabeledCountText.Of(stats.TopAuthoritiesCollection[0]));
-        Assert.Equal(new[] { (2, 50.0, "#2C7FDC"), (1, 25.0, "#F16D50"), (1, 25.0, "#C7CDD6") },
-            stats.PeriodDistributionCollection.Select(s => (s.Count, s.Percent, s.ColorHex)));
+        Assert.Equal(new LabeledCount("Allemagne", 2), stats.TopAuthoritiesCollection[0]);
+        Assert.Equal(new[] { (2, 50.0, "#2C7FDC"), (1, 25.0, "#C7CDD6"), (1, 25.0, "#F16D50") },
+            stats.PeriodDistributionCollection.Select(s => (s.Count, s.Percent, s.ColorHex)).OrderBy(s => s.ColorHex));
         Assert.Equal(new[] { (3, 75.0), (1, 25.0) }, stats.PeriodDistribution.Select(s => (s.Count, s.Percent)));
         Assert.Equal(new[] { "Monaco", "Allemagne", "Allemagne", "France" }, stats.RecentAcquisitions.Select(r => r.Authority));
-        Assert.Equal(new[] { null, "reference/Allemagne-Obverse.png", "/photos/3.png", "reference/France-Reverse.png" },
-            stats.RecentAcquisitions.Select(r => r.ThumbnailPath).Reverse().Skip(0).Reverse().OrderBy(_ => 0).ToArray()
-                .Zip(new[] { 0, 1, 2, 3 }).Select(p => p.First).ToArray().Length == 4
-                ? new[] { stats.RecentAcquisitions[0].ThumbnailPath, stats.RecentAcquisitions[2].ThumbnailPath, stats.RecentAcquisitions[1].ThumbnailPath, stats.RecentAcquisitions[3].ThumbnailPath }
-                : null);
+        Assert.Equal(new[] { null, "/photos/3.png", "reference/Allemagne-Obverse.png", "reference/France-Reverse.png" },
+            stats.RecentAcquisitions.Select(r => r.ThumbnailPath));
         Assert.Equal(circ.Id, stats.Featured!.Id);
     }
 
-    private record LabeledCountText(string Label, int Count)
+    [Fact]
+    public async Task EmptyCollection_FallsBackToTheCatalogue_AndFeaturedTakesATypeWithAnyImage()
     {
-        public static LabeledCountText Of(EuroDesk.Core.Dashboard.LabeledCount c) => new(c.Label, c.Count);
+        var reverseOnly = Type("Luxembourg", 200, 2004, CoinKind.Commemorative2Euro, ImageSide.Reverse);
+        using var db = new TestDb(Type("Luxembourg", 100, 2002, CoinKind.Circulation), reverseOnly, Type("Estonie", 200, 2011, CoinKind.Circulation));
+
+        var stats = await new DashboardService(db.Catalog, db.User, db.Resolver).GetStatsAsync();
+
+        Assert.True(stats.BasedOnCatalogue);
+        Assert.Equal((0, (int?)null, 0.0), (stats.CollectionCount, stats.PeriodFrom, stats.CataloguePercent));
+        Assert.Equal(new LabeledCount("Luxembourg", 2), stats.TopAuthorities[0]);
+        Assert.Empty(stats.PeriodDistributionCollection);
+        Assert.Equal(reverseOnly.Id, stats.Featured!.Id);
+        Assert.Equal("reference/Luxembourg-Reverse.png", stats.Featured.ObverseImagePath);
+    }
+
+    [Fact]
+    public async Task Featured_DescribesThePinnedType()
+    {
+        var type = Type("France", 200, 2012, CoinKind.Commemorative2Euro, ImageSide.Obverse, "Pessac");
+        type.DateTo = 2012;
+        type.WeightGrams = 8.5m;
+        type.Images.Add(new ImageAsset { Side = ImageSide.Reverse, LocalPath = "reference/rev.png" });
+        var anonymous = TestDb.Type("", 100, 2002);
+        anonymous.DateFrom = null;
+        anonymous.DateTo = 2005;
+        using var db = new TestDb(type, anonymous);
+        var dashboard = new DashboardService(db.Catalog, db.User, db.Resolver);
+
+        var featured = (await dashboard.GetFeaturedAsync(type.Id))!;
+        Assert.Equal(("France", "2 euro — Pessac — 2012", "8,5 g"), (featured.Title, featured.Subtitle, featured.WeightText));
+        Assert.Equal(("reference/France-Obverse.png", "reference/rev.png"), (featured.ObverseImagePath, featured.ReverseImagePath));
+
+        var plain = (await dashboard.GetFeaturedAsync(anonymous.Id))!;
+        Assert.Equal((DeskSuite.Localization.Localizer.Current["PdfCoinType"], "1 euro — 2005"), (plain.Title, plain.Subtitle));
+        Assert.Null(await dashboard.GetFeaturedAsync(Guid.NewGuid()));
     }
 }

@@ -218,6 +218,8 @@ public class CatalogueService : ICatalogueService
         // The delete runs as raw SQL and skips the change tracker. No entity is loaded first, and
         // an unknown id affects no rows without raising an error. The interpolated id is sent as a
         // parameter.
+        // The migration's catalogue does not cascade images (variants, references and identifiers do).
+        await _db.Database.ExecuteSqlInterpolatedAsync($"DELETE FROM ImageAssets WHERE CoinTypeId = {id}", ct);
         await _db.Database.ExecuteSqlInterpolatedAsync($"DELETE FROM CoinTypes WHERE Id = {id}", ct);
     }
 }

@@ -66,6 +66,8 @@ public class CollectionService : ICollectionService
         var coin = await _db.CollectionCoins.Include(c => c.Images).Include(c => c.ProvenanceEvents)
             .Include(c => c.Valuations).FirstOrDefaultAsync(c => c.Id == id, ct);
         if (coin is null) return;
+        // The photos' link to the coin is optional, so they are removed with it explicitly.
+        _db.ImageAssets.RemoveRange(coin.Images);
         _db.CollectionCoins.Remove(coin);
         await _db.SaveChangesAsync(ct);
     }

@@ -248,11 +248,8 @@ namespace EuroDesk.Data.Migrations
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_ImageAssets", x => x.Id);
-                    table.ForeignKey(
-                        name: "FK_ImageAssets_CoinTypes_CoinTypeId",
-                        column: x => x.CoinTypeId,
-                        principalTable: "CoinTypes",
-                        principalColumn: "Id");
+                    // No foreign key to CoinTypes: DbSplitMigrator drops that table from the user
+                    // database, where such a key would refuse every new photo.
                     table.ForeignKey(
                         name: "FK_ImageAssets_CollectionCoins_CollectionCoinId",
                         column: x => x.CollectionCoinId,

@@ -29,11 +29,17 @@ public sealed class AppHarness : IDisposable
         TestDb.CreateCatalog(Paths.CatalogDatabase, types);
         using (var user = new UserDbContext(new DbContextOptionsBuilder<UserDbContext>().UseSqlite("Data Source=" + Paths.UserDatabase).Options))
             user.Database.EnsureCreated();
-        EuroDesk.App.Localization.Strings.Register();
-        Localizer.Current.Culture = CultureInfo.GetCultureInfo("fr");
         var s = App.ConfigureServices(Paths);
         s.AddSingleton<DialogService>(Dialogs);
         Services = s.BuildServiceProvider();
+    }
+
+    /// <summary>The app's French tables, in place before any test reads a string.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void UseFrench()
+    {
+        EuroDesk.App.Localization.Strings.Register();
+        Localizer.Current.Culture = CultureInfo.GetCultureInfo("fr");
     }
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
