@@ -172,9 +172,9 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
 
     public ObservableCollection<VariantItem> Variants { get; } = new();
 
-    public List<CoinReference> References { get; } = new();
+    public ObservableCollection<CoinReference> References { get; } = new();
 
-    public List<ExternalIdentifier> ExternalIdentifiers { get; } = new();
+    public ObservableCollection<ExternalIdentifier> ExternalIdentifiers { get; } = new();
 
     public CoinTypeDetailViewModel(
         Guid id,
@@ -292,10 +292,10 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         HasReverse = reverse is not null;
 
         References.Clear();
-        References.AddRange(t.References);
+        foreach (var r in t.References) References.Add(r);
 
         ExternalIdentifiers.Clear();
-        ExternalIdentifiers.AddRange(t.ExternalIdentifiers);
+        foreach (var e in t.ExternalIdentifiers) ExternalIdentifiers.Add(e);
 
         // Ownership is loaded after the catalogue images on purpose: LoadOwnershipAsync overwrites
         // the image paths with the user's own photos, so swapping these steps would let catalogue

@@ -369,7 +369,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             Seller = NullIfEmpty(NewProvenanceSeller),
             LotNumber = NullIfEmpty(NewProvenanceLot),
             Date = year.HasValue ? new DateTime(year.Value, 1, 1) : null,
-            EventType = ProvenanceEventType.Previous,
+            EventType = ProvenanceEventType.Acquisition,
             Order = ProvenanceEvents.Count
         });
 
@@ -390,7 +390,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             Id = _coinId ?? Guid.NewGuid(),
             CoinTypeId = _coinTypeId,
             InventoryNumber = string.IsNullOrWhiteSpace(InventoryNumber) ? "AD-0001" : InventoryNumber.Trim(),
-            Status = IsOwned ? CoinStatus.Owned : CoinStatus.Personal,
+            Status = IsOwned ? CoinStatus.Owned : CoinStatus.Wanted,
             WeightGrams = ParseDecimal(WeightText),
             DiameterMm = ParseDecimal(DiameterText),
             AxisHours = int.TryParse(AxisText, out var a) ? a : null,

@@ -10,8 +10,8 @@ namespace EuroDesk.App.Views;
 public partial class CoinTypeEditView : UserControl
 {
     /// <summary>
-    /// Built from the matching XAML; bindings assume a DataContext exposing HeaderTitle,
-    /// SaveCommand, etc.
+    /// Built from the matching XAML; bindings are compiled against
+    /// CoinTypeEditViewModel (TypeTitle, SaveCommand, etc.).
     /// </summary>
     public CoinTypeEditView()
     {

@@ -16,28 +16,24 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-using Avalonia.Media.Imaging;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Platform;
-using Avalonia.Platform.Storage;
 using Avalonia.Styling;
-using Avalonia.Threading;
 using EuroDesk.App.Converters;
 using EuroDesk.App.Localization;
 using EuroDesk.App.Services;
 using EuroDesk.App.ViewModels;
 using EuroDesk.Core.Entities;
-using DeskSuite.Localization.Avalonia;
+using DeskSuite.Localization;
 
 namespace EuroDesk.App.Views;
 
 public partial class CollectionCoinEditView : UserControl
 {
-    public CollectionCoinEditView()
-    {
-        InitializeComponent();
-    }
+    // The crop panel's controls, read by the crop handlers; set in InitializeComponent.
+    private Canvas CropCanvas = null!;
+    private Rectangle CropRect = null!;
+    private Image CropImage = null!;
 
     private void InitializeComponent()
     {
@@ -65,14 +61,14 @@ public partial class CollectionCoinEditView : UserControl
             Spacing = 2,
             Children =
             {
-                new TextBlock { Classes = { "h1" }, [!TextBlock.TextProperty] = new Binding("Title") },
+                new TextBlock { Classes = { "h1" }, [!TextBlock.TextProperty] = new Binding("PageTitle") },
                 new TextBlock
                 {
                     FontWeight = FontWeight.SemiBold,
-                    [!TextBlock.TextProperty] = new Binding("Subtitle"),
+                    [!TextBlock.TextProperty] = new Binding("TypeTitle"),
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("TextPrimaryBrush"),
                 },
-                new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("Caption") },
+                new TextBlock { Classes = { "muted" }, [!TextBlock.TextProperty] = new Binding("TypeSubtitle") },
             }
         });
         header.Children.Add(new StackPanel
@@ -88,14 +84,14 @@ public partial class CollectionCoinEditView : UserControl
                     Content = Tr("CceExportPdf"),
                     Classes = { "ghost" },
                     [!Button.CommandProperty] = new Binding("ExportPdfCommand"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsExisting"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsEdit"),
                 },
                 new Button
                 {
                     Content = Tr("CceDelete"),
                     Classes = { "ghost" },
                     [!Button.CommandProperty] = new Binding("DeleteCommand"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsExisting"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsEdit"),
                 },
                 new Button
                 {
@@ -119,13 +115,13 @@ public partial class CollectionCoinEditView : UserControl
             Spacing = 8,
             Children =
             {
-                PhotoFrame("CceObverse", "ObversePhotoPath", "IsObverseReference", pathToBitmap),
+                PhotoFrame("CceObverse", "ObverseImagePath", "ObverseIsReference", pathToBitmap),
                 new Button
                 {
                     Content = Tr("CceAddObversePhoto"),
                     Classes = { "ghost" },
                     HorizontalAlignment = HorizontalAlignment.Stretch,
-                    [!Button.CommandProperty] = new Binding("AddObversePhotoCommand"),
+                    [!Button.CommandProperty] = new Binding("PickObverseCommand"),
                 },
                 new Button
                 {
@@ -133,7 +129,7 @@ public partial class CollectionCoinEditView : UserControl
                     Classes = { "ghost" },
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                     [!Button.CommandProperty] = new Binding("CropObverseCommand"),
-                    [!Visual.IsVisibleProperty] = new Binding("HasObversePhoto"),
+                    [!Visual.IsVisibleProperty] = new Binding("HasObverseUserPhoto"),
                 },
             }
         });
@@ -143,13 +139,13 @@ public partial class CollectionCoinEditView : UserControl
             Spacing = 8,
             Children =
             {
-                PhotoFrame("CceReverse", "ReversePhotoPath", "IsReverseReference", pathToBitmap),
+                PhotoFrame("CceReverse", "ReverseImagePath", "ReverseIsReference", pathToBitmap),
                 new Button
                 {
                     Content = Tr("CceAddReversePhoto"),
                     Classes = { "ghost" },
                     HorizontalAlignment = HorizontalAlignment.Stretch,
-                    [!Button.CommandProperty] = new Binding("AddReversePhotoCommand"),
+                    [!Button.CommandProperty] = new Binding("PickReverseCommand"),
                 },
                 new Button
                 {
@@ -157,7 +153,7 @@ public partial class CollectionCoinEditView : UserControl
                     Classes = { "ghost" },
                     HorizontalAlignment = HorizontalAlignment.Stretch,
                     [!Button.CommandProperty] = new Binding("CropReverseCommand"),
-                    [!Visual.IsVisibleProperty] = new Binding("HasReversePhoto"),
+                    [!Visual.IsVisibleProperty] = new Binding("HasReverseUserPhoto"),
                 },
             }
         });
@@ -171,7 +167,7 @@ public partial class CollectionCoinEditView : UserControl
                 Field(0, 0, "CceIssuingCountry", new TextBox
                 {
                     PlaceholderText = Tr("CcePlaceholderCountry"),
-                    [!TextBox.TextProperty] = new Binding("IssuingCountry"),
+                    [!TextBox.TextProperty] = new Binding("Authority"),
                 }),
                 Field(0, 2, "CceDenomination", new AutoCompleteBox
                 {
@@ -179,20 +175,20 @@ public partial class CollectionCoinEditView : UserControl
                     MinimumPrefixLength = 0,
                     PlaceholderText = Tr("CcePlaceholderDenom"),
                     [!AutoCompleteBox.TextProperty] = new Binding("Denomination"),
-                    [!AutoCompleteBox.ItemsSourceProperty] = new Binding("DenominationSuggestions"),
+                    [!AutoCompleteBox.ItemsSourceProperty] = new Binding("Denominations"),
                 }),
                 Field(1, 0, "CceCompositionAlloy", new AutoCompleteBox
                 {
                     FilterMode = AutoCompleteFilterMode.StartsWith,
                     MinimumPrefixLength = 0,
                     PlaceholderText = Tr("CcePlaceholderComposition"),
-                    [!AutoCompleteBox.TextProperty] = new Binding("Composition"),
-                    [!AutoCompleteBox.ItemsSourceProperty] = new Binding("CompositionSuggestions"),
+                    [!AutoCompleteBox.TextProperty] = new Binding("Material"),
+                    [!AutoCompleteBox.ItemsSourceProperty] = new Binding("Materials"),
                 }),
                 Field(1, 2, "CceYear", new TextBox
                 {
                     PlaceholderText = Tr("CcePlaceholderYear"),
-                    [!TextBox.TextProperty] = new Binding("Year"),
+                    [!TextBox.TextProperty] = new Binding("DateText"),
                 }),
             }
         };
@@ -221,16 +217,16 @@ public partial class CollectionCoinEditView : UserControl
                 {
                     [Grid.ColumnProperty] = 0,
                     PlaceholderText = "ex. 250",
-                    [!TextBox.TextProperty] = new Binding("PricePaid"),
+                    [!TextBox.TextProperty] = new Binding("PurchasePriceText"),
                 },
                 new TextBox
                 {
                     [Grid.ColumnProperty] = 2,
-                    [!TextBox.TextProperty] = new Binding("Currency"),
+                    [!TextBox.TextProperty] = new Binding("PurchaseCurrency"),
                 },
             }
         };
-        var seller = Field(2, 0, "CceSellerHouse", new TextBox { [!TextBox.TextProperty] = new Binding("SellerHouse") });
+        var seller = Field(2, 0, "CceSellerHouse", new TextBox { [!TextBox.TextProperty] = new Binding("Seller") });
         Grid.SetColumnSpan(seller, 3);
         var specimen = new Grid
         {
@@ -240,12 +236,12 @@ public partial class CollectionCoinEditView : UserControl
             {
                 Field(0, 0, "CceInventoryNumber", new TextBox { [!TextBox.TextProperty] = new Binding("InventoryNumber") }),
                 Field(0, 2, "CceGrade", new TextBox { [!TextBox.TextProperty] = new Binding("Grade") }),
-                Field(1, 0, "CceWeightG", new TextBox { PlaceholderText = "ex. 3,21", [!TextBox.TextProperty] = new Binding("Weight") }),
-                Field(1, 2, "CceDiameterMm", new TextBox { PlaceholderText = "ex. 18", [!TextBox.TextProperty] = new Binding("Diameter") }),
+                Field(1, 0, "CceWeightG", new TextBox { PlaceholderText = "ex. 3,21", [!TextBox.TextProperty] = new Binding("WeightText") }),
+                Field(1, 2, "CceDiameterMm", new TextBox { PlaceholderText = "ex. 18", [!TextBox.TextProperty] = new Binding("DiameterText") }),
                 seller,
                 Field(3, 0, "CcePricePaid", price),
                 Field(3, 2, "CcePurchaseDate", new DatePicker { [!DatePicker.SelectedDateProperty] = new Binding("PurchaseDate") }),
-                Field(4, 0, "CceEstimatedValue", new TextBox { PlaceholderText = "ex. 350", [!TextBox.TextProperty] = new Binding("EstimatedValue") }),
+                Field(4, 0, "CceEstimatedValue", new TextBox { PlaceholderText = "ex. 350", [!TextBox.TextProperty] = new Binding("EstimatedValueText") }),
                 new StackPanel
                 {
                     [Grid.RowProperty] = 4,
@@ -279,7 +275,7 @@ public partial class CollectionCoinEditView : UserControl
                     [Grid.RowProperty] = 0,
                     [Grid.ColumnProperty] = 0,
                     PlaceholderText = Tr("CceAuctionHouse"),
-                    [!TextBox.TextProperty] = new Binding("NewProvenanceAuctionHouse"),
+                    [!TextBox.TextProperty] = new Binding("NewProvenanceHouse"),
                 },
                 new TextBox
                 {
@@ -382,7 +378,7 @@ public partial class CollectionCoinEditView : UserControl
         var cropOverlay = new Panel
         {
             Background = new ImmutableSolidColorBrush(0xB4000000),
-            [!Visual.IsVisibleProperty] = new Binding("IsCropOpen"),
+            [!Visual.IsVisibleProperty] = new Binding("CropVisible"),
             Children =
             {
                 new Border
@@ -426,7 +422,7 @@ public partial class CollectionCoinEditView : UserControl
                                         [Grid.ColumnProperty] = 0,
                                         Content = Tr("CceRemoveBackground"),
                                         Classes = { "ghost" },
-                                        [!Button.CommandProperty] = new Binding("RemoveBackgroundCommand"),
+                                        [!Button.CommandProperty] = new Binding("DetourInCropCommand"),
                                     },
                                     new Button
                                     {
@@ -460,6 +456,9 @@ public partial class CollectionCoinEditView : UserControl
         nameScope.Register("CropRect", cropRect);
         NameScope.SetNameScope(this, nameScope);
         nameScope.Complete();
+        CropImage = cropImage;
+        CropCanvas = cropCanvas;
+        CropRect = cropRect;
     }
 
     /// <summary>
@@ -537,262 +536,5 @@ public partial class CollectionCoinEditView : UserControl
                 }
             }
         };
-    }
-
-    public async void OnAddPhoto(object? sender, RoutedEventArgs e)
-    {
-        // The face to update is read from the sender's string Tag; any other sender, or a missing
-        // view model, is ignored.
-        if (sender is not Control { Tag: string face } || DataContext is not CollectionCoinEditViewModel vm)
-            return;
-
-        try
-        {
-            // The selected face is captured before the picker opens and restored afterwards, so a
-            // tab change while the dialog is open does not send the image to the other face.
-            int faceIndex = vm.ReferenceTabIndex;
-            var file = await EuroDesk.App.Services.NativeFilePicker.PickImageAsync();
-            if (file is null) return;
-
-            if (faceIndex != vm.ReferenceTabIndex)
-                vm.ReferenceTabIndex = faceIndex;
-
-            byte[] bytes = await File.ReadAllBytesAsync(file.Path.LocalPath);
-            vm.SelectReferenceImageBytes(bytes, file.Name);
-            await vm.OpenCropAsync();
-        }
-        catch (Exception ex)
-        {
-            // Any failure during picking, reading or cropping is reported in the status text
-            // rather than thrown, since an async void handler would otherwise crash the app.
-            vm.StatusText = string.Format(TranslationSource.Instance["CceToastImportFail"], ex.Message);
-        }
-    }
-
-    private bool _dragging;
-    private Point _start;
-    private const int HandlePx = 9;
-    private void InitCropDefault()
-    {
-        if (_cropCanvas == null || _cropRect == null) return;
-        double W = _cropCanvas.Bounds.Width, H = _cropCanvas.Bounds.Height;
-        // The default crop is a centred square covering 70% of the shorter canvas side. On a
-        // 560×560 canvas, s = 392 and x = y = 84.
-        double s = 0.7 * Math.Min(W, H), x = (W - s) / 2, y = (H - s) / 2;
-        Canvas.SetLeft(_cropRect, x);
-        Canvas.SetTop(_cropRect, y);
-        _idle.Width = s;
-        _idle.Height = s;
-        _cropPreview = new WriteableBitmap(new PixelSize(256, 256), new Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Unpremul);
-        Draw(x, y, s, s);
-    }
-    private const int N = 256; // griglia di lavoro
-    private static unsafe void BlitNN(WriteableBitmap wbOut, WriteableBitmap wbIn,
-        int sx0, int sy0, int sw, int sh, int w, int inW, int inH)
-    {
-        // The output is always square: w is used for both sides, so callers must pass a buffer at
-        // least w×w pixels.
-        int h = w;
-        using var fb = wbOut.Lock();
-        int outStride = fb.RowBytes;
-        byte* o = (byte*)fb.Address;
-        using var i = wbIn.Lock();
-        int inStride = i.RowBytes;
-        byte* p = (byte*)i.Address;
-
-        for (int Y = 0; Y < h; Y++)
-        {
-            // Nearest-neighbour sampling: output row Y maps to source row sy0 + Y*sh/h using
-            // integer division, so with sh=128 and h=256 each source row is repeated twice. The
-            // multiply happens before the divide so the fraction is not lost.
-            int sy = sy0 + Y * sh / h;
-            // The unsigned cast rejects both negative and too-large rows in one comparison; rows
-            // outside the source are skipped and keep whatever the output buffer already held.
-            if ((uint)sy >= (uint)inH) continue;
-            for (int X = 0; X < w; X++)
-            {
-                int sx = sx0 + X * sw / w;
-                if ((uint)sx >= (uint)inW) continue;
-                // Four bytes per pixel is assumed for both buffers, matching the Bgra8888 format
-                // the preview is created with; strides come from the locked frame buffers, so row
-                // padding is respected.
-                byte* src = p + sy * inStride + sx * 4;
-                byte* dst = o + Y * outStride + X * 4;
-                dst[0] = src[0];
-                dst[1] = src[1];
-                dst[2] = src[2];
-                dst[3] = src[3];
-            }
-        }
-    }
-
-    private void Draw(double x, double y, double w, double h)
-    {
-        if (_cropCanvas == null || _cropRect == null || _cropPreview == null || _cropSource == null) return;
-        IBrush accent = (IBrush)this.FindResource("AccentPrimaryBrush")!;
-        foreach (var hdl in _handles) hdl.Fill = accent;
-        Canvas.SetLeft(_cropRect, x); Canvas.SetTop(_cropRect, y);
-        _cropRect.Width = w; _cropRect.Height = h;
-        double dx = Canvas.GetLeft(_cropImg), dy = Canvas.GetTop(_cropImg);
-        double iw = _cropImg.Width, ih = _cropImg.Height;
-        // rettangolo in pixel immagine (frazione nel box fisico della faccia × dimensione naturale)
-        int sx0 = (int)((x - dx) / iw * ImgPxW), sy0 = (int)((y - dy) / ih * ImgPxH);
-        int sw = (int)(w / iw * ImgPxW), sh = (int)(h / ih * ImgPxH);
-        // A crop of one source pixel or less has nothing to sample, so the preview is dropped.
-        // After this, Apply falls through to cancel because _cropPreview is null.
-        if (sw <= 1 || sh <= 1)
-        {
-            _cropPreview?.Dispose();
-            _cropPreview = null;
-            return;
-        }
-        BlitNN(_cropPreview!, _cropSource, sx0, sy0, sw, sh, N, ImgPxW, ImgPxH);
-    }
-
-    public void OnCropPressed(object? sender, PointerPressedEventArgs e)
-    {
-        if (_cropCanvas == null || _cropRect == null) return;
-
-        var pos = e.GetPosition(_cropCanvas);
-        double left = Canvas.GetLeft(_cropRect), top = Canvas.GetTop(_cropRect);
-        double w = _cropRect.Width, h = _cropRect.Height;
-        var corners = new[] { (left, top), (left + w, top), (left, top + h), (left + w, top + h) };
-        for (int i = 0; i < 4; i++)
-        {
-            var (hx, hy) = corners[i];
-            // A press only starts a drag when it lands within HandlePx of a corner. Presses
-            // elsewhere are left unhandled, so the rectangle cannot be moved, only resized.
-            if (Math.Abs(pos.X - hx) <= HandlePx && Math.Abs(pos.Y - hy) <= HandlePx)
-            {
-                _dragging = true;
-                _active = i;
-                // The offset between the pointer and the exact corner is stored so the corner does
-                // not jump to the pointer when the drag starts.
-                _grab = new Point(pos.X - hx, pos.Y - hy);
-                // Capturing the pointer keeps move and release events arriving even when the
-                // pointer leaves the canvas mid-drag.
-                e.Pointer.Capture(_cropCanvas);
-                e.Handled = true;
-                return;
-            }
-        }
-    }
-
-    public void OnCropMoved(object? sender, PointerEventArgs e)
-    {
-        if (!_dragging || _cropCanvas == null || _cropRect == null) return;
-
-        var p = e.GetPosition(_cropCanvas);
-        double W = _cropCanvas.Bounds.Width, H = _cropCanvas.Bounds.Height;
-        double x, y, s;
-        switch (_active)
-        {
-            case 0:
-                {
-                    (double x, double y) hx = (p.X - _grab.X, p.Y - _grab.Y);
-                    double hs = _fLeft + _fW - hx.x, vs = _fTop + _fH - hx.y;
-                    // The upper bound is the smaller of 60 and the distance from the fixed corner
-                    // to the canvas edge, so the square cannot leave the canvas.
-                    s = CropState.Clamp(Math.Min(hs, vs), 20, Math.Min(60, Math.Min(_fLeft + _fW, _fTop + _fH)));
-                    x = _fLeft + _fW - s; y = _fTop + _fH - s;
-                    break;
-                }
-            case 1:
-                {
-                    (double x, double y) hx = (p.X - _grab.X, p.Y - _grab.Y);
-                    double hd = hx.x - _fLeft, vs = _fTop + _fH - hx.y;
-                    s = CropState.Clamp(Math.Min(hd, vs), 20, Math.Min(60, Math.Min(W - _fLeft, _fTop + _fH)));
-                    x = _fLeft; y = _fTop + _fH - s;
-                    break;
-                }
-
-            case 2:
-                {
-                    (double x, double y) hx = (p.X - _grab.X, p.Y - _grab.Y);
-                    double hs = _fLeft + _fW - hx.x, vd = hx.y - _fTop;
-                    s = CropState.Clamp(Math.Min(hs, vd), 20, Math.Min(60, Math.Min(_fLeft + _fW, H - _fTop)));
-                    x = _fLeft + _fW - s; y = _fTop;
-                    break;
-                }
-
-            default:
-                {
-                    (double x, double y) hx = (p.X - _grab.X, p.Y - _grab.Y);
-                    double hd = hx.x - _fLeft, vd = hx.y - _fTop;
-                    s = CropState.Clamp(Math.Min(hd, vd), 20, Math.Min(60, Math.Min(W - _fLeft, H - _fTop)));
-                    x = _fLeft; y = _fTop;
-                    break;
-                }
-        }
-        _idle.Width = s;
-        _idle.Height = s;
-        Draw(x, y, s, s);
-    }
-
-    private void Cleanup()
-    {
-        _cropPreview?.Dispose();
-        _cropSource?.Dispose();
-        _cropPreview = null;
-        _cropSource = null;
-    }
-
-    public void OnCropReleased(object? sender, PointerReleasedEventArgs e)
-    {
-        if (!_dragging || _cropCanvas == null || _cropRect == null) return;
-        _dragging = false;
-        e.Pointer.Capture(null);
-        // The committed geometry is only refreshed on release, so every move during a drag
-        // measures from the same fixed corner, not from the previous move.
-        _fLeft = Canvas.GetLeft(_cropRect);
-        _fTop = Canvas.GetTop(_cropRect);
-        _fW = _cropRect.Width;
-        _fH = _cropRect.Height;
-    }
-
-    public void OnCropCancel(object? sender, RoutedEventArgs e)
-    {
-        Cleanup();
-        if (_cropOverlay is not null)
-            _cropOverlay.IsVisible = false;
-        _dragging = false;
-        KeyDown -= OnCropKey;
-    }
-
-    public void OnCropApply(object? sender, RoutedEventArgs e)
-    {
-        if (_cropCanvas == null || _cropRect == null ||
-            _cropPreview == null || DataContext is not CollectionCoinEditViewModel vm)
-        {
-            OnCropCancel(sender, e);
-            return;
-        }
-
-        // The crop is passed to the view model as fractions of the displayed image, independent of
-        // pixel size. For example, a left offset of 100 on a 400-wide image gives rx = 0.25.
-        double rx = (_fLeft - Canvas.GetLeft(_cropImg)) / _cropImg.Width;
-        double ry = (_fTop - Canvas.GetTop(_cropImg)) / _cropImg.Height;
-        double rw = _fW / _cropImg.Width;
-        double rh = _fH / _cropImg.Height;
-        vm.SetReferencePreview(_cropPreview, rx, ry, rw, rh);
-
-        // Saving runs off the UI thread; the overlay state and bitmaps may only be touched through
-        // the dispatcher post below.
-        _ = Task.Run(async () =>
-        {
-            await vm.ApplyCropAndSaveAsync().ConfigureAwait(false);
-
-            // Back on the UI thread: hide the overlay and dispose the crop buffers.
-            Dispatcher.UIThread.Post(() =>
-            {
-                if (_cropOverlay is not null)
-                    _cropOverlay.IsVisible = false;
-                _dragging = false;
-                KeyDown -= OnCropKey;
-                // Buffers are disposed only after ApplyCropAndSaveAsync has finished, because the
-                // preview was handed to the view model before the save started.
-                Cleanup();
-            });
-        });
     }
 }

@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Documents;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -9,7 +8,8 @@ using Avalonia.Input;
 using Avalonia.VisualTree;
 using EuroDesk.App.Converters;
 using EuroDesk.App.ViewModels;
-using EuroDesk.Core.Collections;
+using EuroDesk.Core.Collection;
+using EuroDesk.Core.Entities;
 
 namespace EuroDesk.App.Views;
 
@@ -18,10 +18,10 @@ public partial class CollectionCoinEditView : UserControl
     private static readonly PathToBitmapConverter PathToBitmap = new PathToBitmapConverter();
 
     /// <summary>
-    /// Builds one coin row: the details take the remaining width and the remove button keeps its
-    /// own size.
+    /// Builds one provenance row: the details take the remaining width and the remove button keeps
+    /// its own size.
     /// </summary>
-    private static Control BuildCoinRow()
+    private static Control BuildProvenanceRow(ProvenanceEvent ev)
     {
         var row = new Grid
         {
@@ -38,25 +38,9 @@ public partial class CollectionCoinEditView : UserControl
         // once.
         details.Bind(TextBlock.ForegroundProperty, details.GetResourceObservable("TextPrimaryBrush"));
 
-        var country = new Run();
-        country.Bind(Run.TextProperty, new Binding("CountryName"));
-        details.Inlines!.Add(country);
-        // Plain spaces keep the four bound details apart on one line.
-        details.Inlines.Add(" ");
-
-        var year = new Run();
-        year.Bind(Run.TextProperty, new Binding("Year"));
-        details.Inlines.Add(year);
-        details.Inlines.Add(" ");
-
-        var value = new Run();
-        value.Bind(Run.TextProperty, new Binding("ValueLabel"));
-        details.Inlines.Add(value);
-        details.Inlines.Add(" ");
-
-        var mintMark = new Run();
-        mintMark.Bind(Run.TextProperty, new Binding("MintMark"));
-        details.Inlines.Add(mintMark);
+        // The event's filled fields, apart by a dot on one line.
+        details.Text = string.Join(" · ", new[] { ev.Date?.Year.ToString(), ev.AuctionHouse, ev.Collection, ev.Seller, ev.LotNumber }
+            .Where(s => !string.IsNullOrWhiteSpace(s)));
 
         row.Children.Add(details);
 
@@ -67,19 +51,17 @@ public partial class CollectionCoinEditView : UserControl
         };
         Grid.SetColumn(remove, 1);
         remove.Classes.Add("ghost");
-        // The row's DataContext is the coin, so the command is taken from the nearest
+        // The row's DataContext is the event, so the command is taken from the nearest
         // ItemsControl's DataContext, the edit view model. It resolves only once the row sits
         // inside an ItemsControl.
-        remove.Bind(Button.CommandProperty, new Binding("DataContext." + nameof(CollectionCoinEditViewModel.RemoveCoinCommand))
+        remove.Bind(Button.CommandProperty, new Binding("DataContext." + nameof(CollectionCoinEditViewModel.RemoveProvenanceCommand))
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
             {
                 AncestorType = typeof(ItemsControl)
             }
         });
-        // An empty binding passes the row's own DataContext, the coin, as the parameter to
-        // RemoveCoinCommand.
-        remove.Bind(Button.CommandParameterProperty, new Binding());
+        remove.CommandParameter = ev;
 
         row.Children.Add(remove);
 

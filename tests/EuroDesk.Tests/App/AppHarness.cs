@@ -29,7 +29,7 @@ public sealed class AppHarness : IDisposable
         TestDb.CreateCatalog(Paths.CatalogDatabase, types);
         using (var user = new UserDbContext(new DbContextOptionsBuilder<UserDbContext>().UseSqlite("Data Source=" + Paths.UserDatabase).Options))
             user.Database.EnsureCreated();
-        var s = App.ConfigureServices(Paths);
+        var s = global::EuroDesk.App.App.ConfigureServices(Paths);
         s.AddSingleton<DialogService>(Dialogs);
         Services = s.BuildServiceProvider();
     }

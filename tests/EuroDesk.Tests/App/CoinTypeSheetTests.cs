@@ -1,5 +1,6 @@
 using EuroDesk.App.Services;
 using EuroDesk.App.ViewModels;
+using EuroDesk.Core;
 using EuroDesk.Core.Catalogue;
 using EuroDesk.Core.Collection;
 using EuroDesk.Core.Entities;
@@ -91,7 +92,7 @@ public class CoinTypeSheetTests
         vm.OpenRelatedCommand.Execute(related.Id);
         var next = await Current(h);
         Assert.Equal("1 euro", next.Denomination);
-        Assert.False(next.IsOwned);
+        Assert.Equal([type.Id], next.RelatedCoins.Select(r => r.Id));
     }
 
     [Fact]
