@@ -10,7 +10,7 @@ namespace EuroDesk.Infrastructure;
 /// Writes the coin sheets and the collection report as A4 PDFs with SkiaSharp's PDF document:
 /// a title, label/value lines and the obverse/reverse images whose files exist.
 /// </summary>
-public class CoinPdfGenerator : ICoinPdfGenerator
+public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
 {
     public Task GenerateCoinTypeAsync(CoinType type, string targetPath, CancellationToken ct = default)
         => Task.Run(() =>
@@ -34,7 +34,9 @@ public class CoinPdfGenerator : ICoinPdfGenerator
             using var pdf = new PdfWriter(targetPath);
             pdf.Title(CoinTitle(coin));
             // The coin's own photos first, the catalogue images when it has none.
-            pdf.Images(coin.Images.Count > 0 ? coin.Images : coin.CoinType?.Images ?? new List<ImageAsset>());
+            // The type's catalogue images are stored relative to the data root's images folder.
+            pdf.Images(coin.Images.Count > 0 ? coin.Images : (coin.CoinType?.Images ?? new List<ImageAsset>())
+                .Select(i => new ImageAsset { Side = i.Side, LocalPath = Path.Combine(paths.ImagesDir, i.LocalPath) }));
             WriteCoin(pdf, coin);
             if (coin.ProvenanceEvents.Count > 0)
             {

@@ -83,7 +83,9 @@ public class InfrastructureTests : IDisposable
     [Fact]
     public async Task PdfGenerator_WritesTheTypeSheet_TheCoinSheet_AndTheReport()
     {
-        var pdf = new CoinPdfGenerator();
+        var pdf = new CoinPdfGenerator(new AppPaths(_root));
+        Directory.CreateDirectory(Path.Combine(_root, "images", "reference"));
+        WritePng(Path.Combine("images", "reference", "obv.png"), 40, 40, SKColors.Gold);
         var type = new CoinType
         {
             Authority = "France",
@@ -95,7 +97,8 @@ public class InfrastructureTests : IDisposable
             WeightGrams = 8.5m,
             KmNumber = "KM-1234",
             Variants = { new CoinVariant { Year = 2019, Mintage = 1000000 } },
-            Images = { new ImageAsset { Side = ImageSide.Obverse, LocalPath = WritePng("obv.png", 40, 40, SKColors.Gold) } }
+            // Stored as the catalogue stores it, relative to the data root's images folder.
+            Images = { new ImageAsset { Side = ImageSide.Obverse, LocalPath = "reference/obv.png" } }
         };
         var coin = new CollectionCoin
         {
@@ -113,8 +116,11 @@ public class InfrastructureTests : IDisposable
         Assert.Contains("Élysée", typeText);
         Assert.Contains("KM-1234", typeText);
 
-        var coinText = await Generate(path => pdf.GenerateCollectionCoinAsync(coin, path));
+        var coinPath = Path.Combine(_root, "coin.pdf");
+        var coinText = await Generate(path => pdf.GenerateCollectionCoinAsync(coin, path), coinPath);
         Assert.Contains("INV-0042", coinText);
+        using (var coinPdf = PdfDocument.Open(coinPath))
+            Assert.Single(coinPdf.GetPage(1).GetImages());   // no photo of its own: the type's image
         Assert.Contains("France", coinText);
         Assert.Contains("Numismatique Dupont", coinText);
         Assert.Contains("MDC Monaco", coinText);
@@ -131,9 +137,9 @@ public class InfrastructureTests : IDisposable
         Assert.Contains("Monaco", reportText);
     }
 
-    private async Task<string> Generate(Func<string, Task> write)
+    private async Task<string> Generate(Func<string, Task> write, string? path = null)
     {
-        var path = Path.Combine(_root, Guid.NewGuid().ToString("N") + ".pdf");
+        path ??= Path.Combine(_root, Guid.NewGuid().ToString("N") + ".pdf");
         await write(path);
         using var document = PdfDocument.Open(path);
         return string.Concat(document.GetPages().Select(p => p.Text));
