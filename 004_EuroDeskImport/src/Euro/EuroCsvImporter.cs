@@ -87,7 +87,7 @@ public class EuroCsvImporter
 
             if (!index.TryGetValue(code.Trim(), out var coin)) { report?.AddAnomaly(code, "coin_media : code catalogue inconnu"); continue; }
 
-            // Any unrecognised or empty side falls back to Overall.
+            // Any unrecognised or empty side falls back to Other.
             var side = Get(row, "side").ToLowerInvariant() switch
             {
                 "obverse" or "avers" => ImageSide.Obverse,
