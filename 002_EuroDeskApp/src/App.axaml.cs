@@ -38,16 +38,25 @@ public partial class App : Application
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            var paths = new AppPaths();
-            AppDatabaseInitializer.Initialize(paths);
-            var sp = ConfigureServices(paths).BuildServiceProvider();
-            GlobalExceptionHandler.Install(paths, sp.GetRequiredService<NotificationService>());
+            var sp = Start(new AppPaths());
             UseSystemLanguage();
             var navigation = sp.GetRequiredService<NavigationService>();
             navigation.Navigate(ActivatorUtilities.CreateInstance<CatalogueViewModel>(sp));
             desktop.MainWindow = new MainWindow { DataContext = ActivatorUtilities.CreateInstance<MainWindowViewModel>(sp) };
         }
         base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// The container, then the crash handler, then the databases, so a database that fails to open
+    /// has a crash file to be logged to.
+    /// </summary>
+    public static ServiceProvider Start(AppPaths paths)
+    {
+        var sp = ConfigureServices(paths).BuildServiceProvider();
+        GlobalExceptionHandler.Install(paths, sp.GetRequiredService<NotificationService>());
+        AppDatabaseInitializer.Initialize(paths);
+        return sp;
     }
 
     /// <summary>

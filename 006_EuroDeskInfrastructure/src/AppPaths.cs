@@ -7,7 +7,7 @@ namespace EuroDesk.Infrastructure;
 public class AppPaths
 {
     public AppPaths()
-        : this(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EuroDesk"))
+        : this(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "EuroDesk"))
     {
     }
 

@@ -60,11 +60,14 @@ public class ImportTests
         try
         {
             DataBuilder.Program.Build(seed, dist);
+            var db = "Data Source=" + Path.Combine(dist, DataBuilder.Program.DatabaseName);
+            List<Guid> Ids() { using var c = new CatalogDbContext(new DbContextOptionsBuilder<CatalogDbContext>().UseSqlite(db).Options); return c.CoinTypes.Select(t => t.Id).OrderBy(i => i).ToList(); }
+            var firstIds = Ids();
             var report = DataBuilder.Program.Build(seed, dist);
+            Assert.Equal(firstIds, Ids());   // the same seed gives the same ids, so the user's data stays attached
             Assert.Equal(2, report.RecordsImported);
             Assert.True(File.Exists(Path.Combine(dist, "images", "reference", "fr-1-obverse.png")));
 
-            var db = "Data Source=" + Path.Combine(dist, DataBuilder.Program.DatabaseName);
             using var catalog = new CatalogDbContext(new DbContextOptionsBuilder<CatalogDbContext>().UseSqlite(db).Options);
             using var user = new UserDbContext(new DbContextOptionsBuilder<UserDbContext>().UseSqlite("Data Source=" + Path.Combine(root, "user.db")).Options);
             user.Database.EnsureCreated();

@@ -1,3 +1,5 @@
+using System.Security.Cryptography;
+using System.Text;
 using EuroDesk.Data;
 using EuroDesk.Import;
 using EuroDesk.Import.Euro;
@@ -10,21 +12,17 @@ namespace EuroDesk.DataBuilder;
 /// Builds the reference catalogue: seed/euro-coins.csv and seed/coin-media.csv through
 /// EuroCsvImporter into dist/eurodesk-reference.sqlite (EuroDeskDbContext's migration, so the
 /// full-text table and its triggers come with it), and seed/images/reference into dist/images/reference.
-/// Usage: EuroDesk.DataBuilder [seedDir distDir]; by default seed/ and tools/EuroDesk.DataBuilder/dist/
-/// beside EuroDesk.sln.
+/// It reads seed/ and writes tools/EuroDesk.DataBuilder/dist/ beside EuroDesk.sln. Each type's id
+/// is derived from its ExternalId, so a rebuilt reference keeps the ids the user's data points at.
 /// </summary>
 public static class Program
 {
     public const string DatabaseName = "eurodesk-reference.sqlite";
 
-    public static int Main(string[] args)
+    public static int Main()
     {
-        string seedDir, distDir;
-        if (args.Length == 2) (seedDir, distDir) = (args[0], args[1]);
-        else if (args.Length == 0 && FindRepoRoot() is { } root)
-            (seedDir, distDir) = (Path.Combine(root, "seed"), Path.Combine(root, "tools", "EuroDesk.DataBuilder", "dist"));
-        else { Console.Error.WriteLine("Usage: EuroDesk.DataBuilder [<seedDir> <distDir>] (EuroDesk.sln not found)"); return 2; }
-
+        if (FindRepoRoot() is not { } root) { Console.Error.WriteLine("EuroDesk.DataBuilder: EuroDesk.sln not found"); return 2; }
+        var (seedDir, distDir) = (Path.Combine(root, "seed"), Path.Combine(root, "tools", "EuroDesk.DataBuilder", "dist"));
         var report = Build(seedDir, distDir);
         Console.WriteLine($"{report.Source}: read {report.RecordsRead}, types {report.RecordsImported}, rejected {report.RecordsRejected}, "
             + $"duplicates {report.Duplicates}, missing country {report.MissingAuthority}, missing denomination {report.MissingDenomination}, missing dates {report.MissingDates}");
@@ -37,6 +35,7 @@ public static class Program
     {
         var importer = new EuroCsvImporter();
         var (types, report) = importer.Import(File.ReadLines(Path.Combine(seedDir, "euro-coins.csv")));
+        foreach (var type in types) type.Id = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(type.ExternalId)));
         var media = Path.Combine(seedDir, "coin-media.csv");
         if (File.Exists(media)) importer.AttachMedia(types, File.ReadLines(media), report);
 

@@ -98,6 +98,17 @@ public class StartupTests : IDisposable
         Assert.False(File.Exists(_paths.StagedCatalogDatabase));
     }
 
+    [Fact]
+    public void A_data_root_whose_database_is_not_sqlite_stops_the_start_and_logs_the_crash()
+    {
+        Directory.CreateDirectory(_paths.Root);
+        File.WriteAllText(_paths.Database, "not a database");
+
+        var ex = Assert.ThrowsAny<Exception>(() => EuroDesk.App.App.Start(_paths));
+        Assert.Equal(_paths.CrashLogFile, GlobalExceptionHandler.LogFatal(ex, "Fatal"));   // as Program.Main does
+        Assert.Contains("file is not a database", File.ReadAllText(_paths.CrashLogFile));
+    }
+
     public void Dispose()
     {
         SqliteConnection.ClearAllPools();
