@@ -21,13 +21,6 @@ namespace DeskSuite.Localization
                 ? value
                 : key;
     }
-
-    public class TranslationSource
-    {
-        public static TranslationSource Instance { get; } = new();
-
-        public string this[string key] => Localizer.Current[key];
-    }
 }
 
 namespace DeskSuite.Localization.Avalonia
@@ -42,5 +35,12 @@ namespace DeskSuite.Localization.Avalonia
         public string Key { get; set; } = string.Empty;
 
         public object ProvideValue(IServiceProvider serviceProvider) => Localizer.Current[Key];
+    }
+
+    public class TranslationSource
+    {
+        public static TranslationSource Instance { get; } = new();
+
+        public string this[string key] => Localizer.Current[key];
     }
 }

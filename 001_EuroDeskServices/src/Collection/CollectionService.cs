@@ -52,11 +52,29 @@ public class CollectionService : ICollectionService
     public async Task UpdateAsync(CollectionCoin coin, CancellationToken ct = default)
     {
         var stored = await _db.CollectionCoins.FirstAsync(c => c.Id == coin.Id, ct);
-        var entry = _db.Entry(stored);
-        foreach (var p in entry.Properties)
-            if (p.Metadata.Name is not (nameof(CollectionCoin.Id) or nameof(CollectionCoin.CreatedAt)
-                or nameof(CollectionCoin.TrayId) or nameof(CollectionCoin.TrayPosition)))
-                p.CurrentValue = p.Metadata.PropertyInfo!.GetValue(coin);
+        // Only the fields the edit screen sets are copied; the others the coin holds stay.
+        stored.CoinTypeId = coin.CoinTypeId;
+        stored.InventoryNumber = coin.InventoryNumber;
+        stored.Status = coin.Status;
+        stored.WeightGrams = coin.WeightGrams;
+        stored.DiameterMm = coin.DiameterMm;
+        stored.AxisHours = coin.AxisHours;
+        stored.Grade = coin.Grade;
+        stored.PurchasePrice = coin.PurchasePrice;
+        stored.PurchaseCurrency = coin.PurchaseCurrency;
+        stored.PurchaseDate = coin.PurchaseDate;
+        stored.EstimatedValue = coin.EstimatedValue;
+        stored.EstimatedCurrency = coin.EstimatedCurrency;
+        stored.EstimatedAt = coin.EstimatedAt;
+        stored.Seller = coin.Seller;
+        stored.Notes = coin.Notes;
+        stored.IsFavorite = coin.IsFavorite;
+        stored.IsForSale = coin.IsForSale;
+        stored.Authority = coin.Authority;
+        stored.Denomination = coin.Denomination;
+        stored.Material = coin.Material;
+        stored.DateText = coin.DateText;
+        stored.Description = coin.Description;
         stored.UpdatedAt = DateTime.UtcNow;
         await _db.SaveChangesAsync(ct);
     }

@@ -16,15 +16,19 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+using Avalonia.Media.Imaging;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Platform;
+using Avalonia.Platform.Storage;
 using Avalonia.Styling;
+using Avalonia.Threading;
 using EuroDesk.App.Converters;
 using EuroDesk.App.Localization;
 using EuroDesk.App.Services;
 using EuroDesk.App.ViewModels;
 using EuroDesk.Core.Entities;
-using DeskSuite.Localization;
+using DeskSuite.Localization.Avalonia;
 
 namespace EuroDesk.App.Views;
 

@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -38,9 +39,25 @@ public partial class CollectionCoinEditView : UserControl
         // once.
         details.Bind(TextBlock.ForegroundProperty, details.GetResourceObservable("TextPrimaryBrush"));
 
-        // The event's filled fields, apart by a dot on one line.
-        details.Text = string.Join(" · ", new[] { ev.Date?.Year.ToString(), ev.AuctionHouse, ev.Collection, ev.Seller, ev.LotNumber }
-            .Where(s => !string.IsNullOrWhiteSpace(s)));
+        var country = new Run();
+        country.Bind(Run.TextProperty, new Binding("Date.Year"));
+        details.Inlines!.Add(country);
+        // Plain spaces keep the four bound details apart on one line.
+        details.Inlines.Add(" ");
+
+        var year = new Run();
+        year.Bind(Run.TextProperty, new Binding("AuctionHouse"));
+        details.Inlines.Add(year);
+        details.Inlines.Add(" ");
+
+        var value = new Run();
+        value.Bind(Run.TextProperty, new Binding("Collection"));
+        details.Inlines.Add(value);
+        details.Inlines.Add(" ");
+
+        var mintMark = new Run();
+        mintMark.Bind(Run.TextProperty, new Binding("Seller"));
+        details.Inlines.Add(mintMark);
 
         row.Children.Add(details);
 
@@ -61,7 +78,9 @@ public partial class CollectionCoinEditView : UserControl
                 AncestorType = typeof(ItemsControl)
             }
         });
-        remove.CommandParameter = ev;
+        // An empty binding passes the row's own DataContext, the event, as the parameter to
+        // RemoveProvenanceCommand.
+        remove.Bind(Button.CommandParameterProperty, new Binding());
 
         row.Children.Add(remove);
 

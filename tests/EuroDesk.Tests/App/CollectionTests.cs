@@ -8,6 +8,7 @@ using EuroDesk.App.Views;
 using EuroDesk.Core;
 using EuroDesk.Core.Collection;
 using EuroDesk.Core.Entities;
+using EuroDesk.Data;
 using SkiaSharp;
 using Xunit;
 
@@ -79,11 +80,17 @@ public class CollectionTests
     }
 
     [Fact]
-    public async Task Edit_ChangesFieldsReplacesAPhotoAndRemovesAnEntry()
+    public async Task Edit_ChangesFieldsReplacesAPhotoAndRemovesAnEntry_KeepsTheOthers()
     {
         var type = Type();
         using var h = new AppHarness(type);
         var coin = await AddFromType(h, type.Id);
+        // Fields the editor does not show, as a coin brought over from the legacy database has them.
+        var variant = Guid.NewGuid();
+        var db = h.Get<UserDbContext>();
+        var stored = db.CollectionCoins.Find(coin.Id)!;
+        (stored.Year, stored.AuctionHouse, stored.CoinVariantId) = (2002, "MDC Monaco", variant);
+        db.SaveChanges();
 
         var vm = CollectionCoinEditViewModel.Create(h.Services, coin.Id, null);
         await AppHarness.Until(() => vm.IsEdit && vm.ProvenanceEvents.Count == 1);
@@ -97,6 +104,7 @@ public class CollectionTests
 
         var saved = await h.Get<ICollectionService>().GetByIdAsync(coin.Id);
         Assert.Equal(("TTB", CoinStatus.Wanted), (saved.Grade, saved.Status));
+        Assert.Equal((2002, "MDC Monaco", variant), (saved.Year, saved.AuctionHouse, saved.CoinVariantId));
         var photo = Assert.Single(saved.Images);
         Assert.NotEqual(coin.Images[0].LocalPath, photo.LocalPath);
         Assert.Equal(ImageSide.Reverse, photo.Side);
@@ -246,9 +254,11 @@ public class CollectionTests
             var window = new Window { Content = new CollectionCoinEditView { DataContext = vm } };
             window.Show();
             vm.Grade = "SPL";
+            (vm.NewProvenanceYear, vm.NewProvenanceHouse, vm.NewProvenanceCollection, vm.NewProvenanceSeller) = ("2019", "MDC", "Coll. P", "Numis");
+            vm.AddProvenanceCommand.Execute(null);
             Dispatcher.UIThread.RunJobs();
             return (window.GetVisualDescendants().OfType<TextBox>().Select(t => t.Text).ToList(),
-                window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList());
+                window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Inlines?.Text ?? t.Text).ToList());
         }, CancellationToken.None);
 
         Assert.Contains("AD-0001", boxes);
@@ -256,5 +266,6 @@ public class CollectionTests
         Assert.Contains("SPL", boxes);
         Assert.Contains(vm.PageTitle, blocks);
         Assert.Contains(vm.TypeSubtitle, blocks);
+        Assert.Contains("2019 MDC Coll. P Numis", blocks);
     }
 }
