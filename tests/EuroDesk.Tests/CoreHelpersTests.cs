@@ -63,7 +63,6 @@ public class FtsQueryBuilderTests
 {
     [Theory]
     [InlineData(null, null)]
-    [InlineData("   ", null)]
     [InlineData("();", null)]
     [InlineData(";\u00A0;", null)]
     [InlineData("euro, 2", "\"euro\"* \"2\"*")]

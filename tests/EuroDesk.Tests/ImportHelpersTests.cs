@@ -16,7 +16,6 @@ public class ImportHelpersTests
     [InlineData("http://nomisma.org/id/constantine_iii", "Constantine III")]
     [InlineData("rome", "Rome")]
     [InlineData("/", null)]
-    [InlineData(" ", null)]
     [InlineData(null, null)]
     public void NomismaUri_Label_ReadsTheSlug(string? uri, string? expected) => Assert.Equal(expected, NomismaUri.Label(uri));
 

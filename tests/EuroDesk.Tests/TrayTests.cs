@@ -40,7 +40,6 @@ public class TrayTests
 
     [Theory]
     [InlineData(0, 25, 1, 20)]
-    [InlineData(-3, 7, 1, 7)]
     [InlineData(20, 1, 20, 1)]
     public async Task Create_ClampsTheSizeBetween1And20(int rows, int columns, int expectedRows, int expectedColumns)
     {

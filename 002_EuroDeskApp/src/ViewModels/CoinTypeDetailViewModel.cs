@@ -402,7 +402,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     private static string Dash(string value) => string.IsNullOrWhiteSpace(value) ? "—" : value;
 
     /// <summary>
-    /// Any kind other than Commemorative shows the circulation label.
+    /// Any kind other than Commemorative2Euro shows the circulation label.
     /// </summary>
     private static string NatureLabel(CoinKind k) => k switch
     {

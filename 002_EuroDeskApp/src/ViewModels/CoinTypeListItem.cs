@@ -58,7 +58,7 @@ public partial class CoinTypeListItem : ObservableObject
     }
 
     /// <summary>
-    /// Any kind other than Commemorative, including values added later, is labelled as circulation.
+    /// Any kind other than Commemorative2Euro, including values added later, is labelled as circulation.
     /// </summary>
     private static string Nature(CoinKind k) => k switch
     {

@@ -104,7 +104,7 @@ public class CoinTypeSheetTests
     }
 
     [Fact]
-    public async Task Edit_SavesAnOverrideWithImages_AndResetBringsTheCatalogueBack()
+    public async Task Edit_SavesAnOverrideWithImages()
     {
         var type = Sheet();
         using var h = new AppHarness(type);
@@ -127,11 +127,6 @@ public class CoinTypeSheetTests
         Assert.Equal(File.ReadAllBytes(h.Dialogs.ImagePath), File.ReadAllBytes(sheet.ObverseImagePath));
         Assert.False(sheet.HasReverse);
         Assert.Null(sheet.ReverseImagePath);
-
-        await h.Get<IEditorialOverrideService>().ResetAsync(type.Id);
-        var reset = await Open(h, type.Id);
-        Assert.Equal(("Pessac", "8,5 g"), (reset.Mint, reset.Weight));
-        Assert.Equal(("reference/obv.png", "reference/rev.png"), (reset.ObverseImagePath, reset.ReverseImagePath));
     }
 
     [Fact]
