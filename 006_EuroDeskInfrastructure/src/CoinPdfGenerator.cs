@@ -1,4 +1,5 @@
 using System.Globalization;
+using DeskSuite.Localization;
 using EuroDesk.Core;
 using EuroDesk.Core.Entities;
 using EuroDesk.Core.Pdf;
@@ -21,10 +22,10 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
             WriteType(pdf, type);
             if (type.Variants.Count > 0)
             {
-                pdf.Heading("Variantes");
+                pdf.Heading(T("PdfVariants"));
                 foreach (var v in type.Variants.OrderBy(v => v.Year))
                     pdf.Line(v.Year?.ToString() ?? "?", Join(" — ", v.MintMark,
-                        v.Mintage is { } m ? "tirage " + m.ToString("N0") : null, v.Notes));
+                        v.Mintage is { } m ? T("PdfMintage") + " " + m.ToString("N0", Culture) : null, v.Notes));
             }
         }, ct);
 
@@ -40,10 +41,10 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
             WriteCoin(pdf, coin);
             if (coin.ProvenanceEvents.Count > 0)
             {
-                pdf.Heading("Provenance");
+                pdf.Heading(T("PdfProvenance"));
                 foreach (var e in coin.ProvenanceEvents.OrderBy(e => e.Order))
-                    pdf.Line(e.Date?.ToString("d") ?? "—", Join(" — ", EventType(e.EventType),
-                        e.Seller, e.AuctionHouse, e.Collection, e.LotNumber is null ? null : "lot " + e.LotNumber,
+                    pdf.Line(e.Date?.ToString("d", Culture) ?? "—", Join(" — ", EventType(e.EventType),
+                        e.Seller, e.AuctionHouse, e.Collection, e.LotNumber is null ? null : T("PdfLot") + " " + e.LotNumber,
                         Money(e.Price, e.Currency), e.Notes));
             }
         }, ct);
@@ -52,43 +53,43 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
         => Task.Run(() =>
         {
             using var pdf = new PdfWriter(targetPath);
-            pdf.Title($"Collection — {coins.Count} pièce(s)");
+            pdf.Title($"{T("PdfCollection")} — {coins.Count} {T("PdfCoins")}");
             foreach (var coin in coins)
             {
                 ct.ThrowIfCancellationRequested();
                 // One block per coin; the writer opens a new page when the block would not fit.
                 pdf.Heading(CoinTitle(coin));
-                pdf.Line("Pièce", Join(" — ", Country(coin), coin.CoinType?.Denomination ?? coin.Denomination,
+                pdf.Line(T("PdfCoin"), Join(" — ", Country(coin), coin.CoinType?.Denomination ?? coin.Denomination,
                     Year(coin), coin.Grade));
-                pdf.Line("Achat", Join(" — ", Money(coin.PurchasePrice, coin.PurchaseCurrency),
-                    coin.PurchaseDate?.ToString("d"), coin.Seller));
-                pdf.Line("Valeur estimée", Money(coin.EstimatedValue, coin.EstimatedCurrency));
+                pdf.Line(T("PdfPurchase"), Join(" — ", Money(coin.PurchasePrice, coin.PurchaseCurrency),
+                    coin.PurchaseDate?.ToString("d", Culture), coin.Seller));
+                pdf.Line(T("PdfEstimatedValue"), Money(coin.EstimatedValue, coin.EstimatedCurrency));
             }
         }, ct);
 
     private static void WriteType(PdfWriter pdf, CoinType t)
     {
-        pdf.Line("Pays", t.IssuingCountryLocalized);
-        pdf.Line("Valeur faciale", t.Denomination);
-        pdf.Line("Nature", Kind(t.Kind));
-        pdf.Line("Série", t.SeriesNameLocalized);
-        pdf.Line("Thème", t.ThemeLocalized);
-        pdf.Line("Années", Years(t.DateFrom, t.DateTo));
-        pdf.Line("Atelier", t.Mint);
-        pdf.Line("Composition", t.CompositionLocalized);
-        pdf.Line("Poids", Unit(t.WeightGrams, "g"));
-        pdf.Line("Diamètre", Unit(t.DiameterMm, "mm"));
-        pdf.Line("Tranche", t.EdgeInscriptionLocalized);
-        pdf.Line("Avers", t.ObverseDescriptionLocalized);
-        pdf.Line("Revers", t.ReverseDescriptionLocalized);
-        pdf.Line("Description", t.DisplayDescriptionLocalized);
-        pdf.Line("Référence KM", t.KmNumber);
-        pdf.Line("Numista", t.NumistaNumber);
+        pdf.Line(T("PdfCountry"), t.IssuingCountryLocalized);
+        pdf.Line(T("PdfDenomination"), t.Denomination);
+        pdf.Line(T("PdfNature"), Kind(t.Kind));
+        pdf.Line(T("PdfSeries"), t.SeriesNameLocalized);
+        pdf.Line(T("PdfTheme"), t.ThemeLocalized);
+        pdf.Line(T("PdfYears"), Years(t.DateFrom, t.DateTo));
+        pdf.Line(T("PdfMint"), t.Mint);
+        pdf.Line(T("PdfComposition"), t.CompositionLocalized);
+        pdf.Line(T("PdfWeight"), Unit(t.WeightGrams, "g"));
+        pdf.Line(T("PdfDiameter"), Unit(t.DiameterMm, "mm"));
+        pdf.Line(T("PdfEdge"), t.EdgeInscriptionLocalized);
+        pdf.Line(T("PdfObverse"), t.ObverseDescriptionLocalized);
+        pdf.Line(T("PdfReverse"), t.ReverseDescriptionLocalized);
+        pdf.Line(T("PdfDescription"), t.DisplayDescriptionLocalized);
+        pdf.Line(T("PdfKmNumber"), t.KmNumber);
+        pdf.Line(T("PdfNumista"), t.NumistaNumber);
     }
 
     private static void WriteCoin(PdfWriter pdf, CollectionCoin c)
     {
-        pdf.Line("N° d'inventaire", c.InventoryNumber);
+        pdf.Line(T("PdfInventoryNumber"), c.InventoryNumber);
         if (c.CoinType is not null)
         {
             WriteType(pdf, c.CoinType);
@@ -96,28 +97,28 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
         else
         {
             // No catalogue type: the coin's own custom fields describe it.
-            pdf.Line("Pays", c.Authority);
-            pdf.Line("Valeur faciale", c.Denomination);
-            pdf.Line("Métal", c.Material);
-            pdf.Line("Description", c.Description);
+            pdf.Line(T("PdfCountry"), c.Authority);
+            pdf.Line(T("PdfDenomination"), c.Denomination);
+            pdf.Line(T("PdfMetal"), c.Material);
+            pdf.Line(T("PdfDescription"), c.Description);
         }
         // The coin's own measurements, when they differ from its type's.
-        if (c.WeightGrams != c.CoinType?.WeightGrams) pdf.Line("Poids de la pièce", Unit(c.WeightGrams, "g"));
-        if (c.DiameterMm != c.CoinType?.DiameterMm) pdf.Line("Diamètre de la pièce", Unit(c.DiameterMm, "mm"));
-        pdf.Line("Année", Year(c));
-        pdf.Line("État", c.Grade);
-        pdf.Line("Prix d'achat", Money(c.PurchasePrice, c.PurchaseCurrency));
-        pdf.Line("Date d'achat", c.PurchaseDate?.ToString("d"));
-        pdf.Line("Vendeur", c.Seller);
-        pdf.Line("Valeur estimée", Money(c.EstimatedValue, c.EstimatedCurrency));
-        pdf.Line("Notes", c.Notes);
+        if (c.WeightGrams != c.CoinType?.WeightGrams) pdf.Line(T("PdfCoinWeight"), Unit(c.WeightGrams, "g"));
+        if (c.DiameterMm != c.CoinType?.DiameterMm) pdf.Line(T("PdfCoinDiameter"), Unit(c.DiameterMm, "mm"));
+        pdf.Line(T("PdfYear"), Year(c));
+        pdf.Line(T("PdfGrade"), c.Grade);
+        pdf.Line(T("PdfPurchasePrice"), Money(c.PurchasePrice, c.PurchaseCurrency));
+        pdf.Line(T("PdfPurchaseDate"), c.PurchaseDate?.ToString("d", Culture));
+        pdf.Line(T("PdfSeller"), c.Seller);
+        pdf.Line(T("PdfEstimatedValue"), Money(c.EstimatedValue, c.EstimatedCurrency));
+        pdf.Line(T("PdfNotes"), c.Notes);
     }
 
     private static string TypeTitle(CoinType t)
-        => Join(" — ", t.IssuingCountryLocalized, t.Denomination, t.ThemeLocalized) ?? "Type de pièce";
+        => Join(" — ", t.IssuingCountryLocalized, t.Denomination, t.ThemeLocalized) ?? T("PdfCoinType");
 
     private static string CoinTitle(CollectionCoin c)
-        => Join(" — ", c.InventoryNumber, Country(c), c.CoinType?.Denomination ?? c.Denomination) ?? "Pièce";
+        => Join(" — ", c.InventoryNumber, Country(c), c.CoinType?.Denomination ?? c.Denomination) ?? T("PdfCoin");
 
     private static string? Country(CollectionCoin c) => c.CoinType?.IssuingCountryLocalized ?? c.Authority;
 
@@ -125,29 +126,35 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
 
     private static string? Kind(CoinKind kind) => kind switch
     {
-        CoinKind.Circulation => "Circulation",
-        CoinKind.Commemorative2Euro => "Commémorative 2 €",
+        CoinKind.Circulation => T("PdfKindCirculation"),
+        CoinKind.Commemorative2Euro => T("PdfKindCommemorative"),
         _ => null
     };
 
     private static string? EventType(ProvenanceEventType type) => type switch
     {
-        ProvenanceEventType.PrivateCollection => "Collection privée",
-        ProvenanceEventType.Auction => "Vente aux enchères",
-        ProvenanceEventType.Dealer => "Marchand",
-        ProvenanceEventType.Gift => "Don",
-        ProvenanceEventType.Inheritance => "Héritage",
-        ProvenanceEventType.Find => "Trouvaille",
-        ProvenanceEventType.Acquisition => "Acquisition",
+        ProvenanceEventType.PrivateCollection => T("PdfEventPrivateCollection"),
+        ProvenanceEventType.Auction => T("PdfEventAuction"),
+        ProvenanceEventType.Dealer => T("PdfEventDealer"),
+        ProvenanceEventType.Gift => T("PdfEventGift"),
+        ProvenanceEventType.Inheritance => T("PdfEventInheritance"),
+        ProvenanceEventType.Find => T("PdfEventFind"),
+        ProvenanceEventType.Acquisition => T("PdfEventAcquisition"),
         _ => null
     };
+
+    /// <summary>The key's text in the app's language.</summary>
+    private static string T(string key) => Localizer.Current[key];
+
+    /// <summary>The app's culture, for the numbers and dates.</summary>
+    private static CultureInfo Culture => Localizer.Current.Culture;
 
     private static string? Years(int? from, int? to)
         => from is null ? to?.ToString() : to is null || to == from ? from.ToString() : $"{from}–{to}";
 
-    private static string? Unit(decimal? value, string unit) => value is { } v ? $"{v:0.##} {unit}" : null;
+    private static string? Unit(decimal? value, string unit) => value is { } v ? $"{v.ToString("0.##", Culture)} {unit}" : null;
 
-    private static string? Money(decimal? value, string? currency) => value is { } v ? $"{v:0.00} {currency ?? "EUR"}" : null;
+    private static string? Money(decimal? value, string? currency) => value is { } v ? $"{v.ToString("0.00", Culture)} {currency ?? "EUR"}" : null;
 
     /// <summary>The non-blank parts joined with the separator; null when there are none.</summary>
     private static string? Join(string separator, params string?[] parts)
@@ -184,11 +191,16 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
             NewPage();
         }
 
+        /// <summary>The title, wrapped to the page width.</summary>
         public void Title(string text)
         {
-            Room(30);
-            _canvas.DrawText(text, Margin, _y + 18, SKTextAlign.Left, _titleFont, _ink);
-            _y += 34;
+            foreach (var line in Wrap(text, PageWidth - 2 * Margin, _titleFont))
+            {
+                Room(30);
+                _canvas.DrawText(line, Margin, _y + 18, SKTextAlign.Left, _titleFont, _ink);
+                _y += 24;
+            }
+            _y += 10;
         }
 
         /// <summary>A subheading, kept on one page with the few lines that follow it.</summary>
@@ -204,7 +216,7 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
         public void Line(string label, string? value)
         {
             if (string.IsNullOrWhiteSpace(value)) return;
-            var lines = Wrap(value, PageWidth - 2 * Margin - LabelWidth);
+            var lines = Wrap(value, PageWidth - 2 * Margin - LabelWidth, _font);
             for (int i = 0; i < lines.Count; i++)
             {
                 Room(14);
@@ -239,7 +251,7 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
             _y += ImageSize + 10;
         }
 
-        private List<string> Wrap(string text, float width)
+        private static List<string> Wrap(string text, float width, SKFont font)
         {
             var lines = new List<string>();
             foreach (var paragraph in text.Replace("\r", "").Split('\n'))
@@ -248,7 +260,7 @@ public class CoinPdfGenerator(AppPaths paths) : ICoinPdfGenerator
                 foreach (var word in paragraph.Split(' ', StringSplitOptions.RemoveEmptyEntries))
                 {
                     var candidate = current.Length == 0 ? word : current + " " + word;
-                    if (current.Length > 0 && _font.MeasureText(candidate) > width)
+                    if (current.Length > 0 && font.MeasureText(candidate) > width)
                     {
                         lines.Add(current);
                         current = word;

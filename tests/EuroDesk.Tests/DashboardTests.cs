@@ -6,6 +6,7 @@ using Xunit;
 
 namespace EuroDesk.Tests;
 
+[Collection("Static language")]
 public class DashboardTests
 {
     private static CoinType Type(string country, int cents, int year, CoinKind kind, ImageSide? image = null, string? mint = null)

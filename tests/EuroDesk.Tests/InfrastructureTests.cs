@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Security.Cryptography;
+using DeskSuite.Localization;
 using EuroDesk.Core;
 using EuroDesk.Core.Entities;
 using EuroDesk.Infrastructure;
@@ -8,6 +10,7 @@ using Xunit;
 
 namespace EuroDesk.Tests;
 
+[Collection("Static language")]
 public class InfrastructureTests : IDisposable
 {
     private readonly string _root = Path.Combine(Path.GetTempPath(), "EuroDeskInfra_" + Guid.NewGuid().ToString("N"));
@@ -91,7 +94,7 @@ public class InfrastructureTests : IDisposable
             Authority = "France",
             Denomination = "2 euros",
             Kind = CoinKind.Commemorative2Euro,
-            Theme = "Élysée",
+            Theme = "Schleswig-Holstein : Holstentor de Lübeck",
             DateFrom = 2019,
             Material = "Bimétallique",
             WeightGrams = 8.5m,
@@ -110,11 +113,28 @@ public class InfrastructureTests : IDisposable
         };
         var custom = new CollectionCoin { InventoryNumber = "INV-0043", Authority = "Monaco", Denomination = "1 euro", Year = 2001 };
 
-        var typeText = await Generate(path => pdf.GenerateCoinTypeAsync(type, path));
+        var typePath = Path.Combine(_root, "type.pdf");
+        var typeText = await Generate(path => pdf.GenerateCoinTypeAsync(type, path), typePath);
         Assert.Contains("France", typeText);
-        Assert.Contains("2 euros", typeText);
-        Assert.Contains("Élysée", typeText);
         Assert.Contains("KM-1234", typeText);
+        using (var typePdf = PdfDocument.Open(typePath))
+        {
+            // The long title wrapped whole inside the page.
+            var page = typePdf.GetPage(1);
+            Assert.Contains("France — 2 euros — Schleswig-Holstein : Holstentor de Lübeck", string.Join(" ", page.GetWords().Select(w => w.Text)));
+            Assert.All(page.Letters, l => Assert.True(l.BoundingBox.Right <= page.Width));
+        }
+
+        // In the English app: its labels and its number format.
+        var culture = Localizer.Current.Culture;
+        Localizer.Current.Culture = CultureInfo.GetCultureInfo("en");
+        try
+        {
+            var english = await Generate(path => pdf.GenerateCoinTypeAsync(type, path));
+            foreach (var field in new[] { "Weight", "8.5 g", "Variants", "mintage 1,000,000" })
+                Assert.Contains(field, english);
+        }
+        finally { Localizer.Current.Culture = culture; }
 
         var coinPath = Path.Combine(_root, "coin.pdf");
         var coinText = await Generate(path => pdf.GenerateCollectionCoinAsync(coin, path), coinPath);

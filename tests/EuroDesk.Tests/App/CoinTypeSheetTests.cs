@@ -11,6 +11,7 @@ using Xunit;
 namespace EuroDesk.Tests.App;
 
 /// <summary>The coin type sheet, the type editor and the sheet's PDF export, on the app's own container.</summary>
+[Collection("Static language")]
 public class CoinTypeSheetTests
 {
     private static CoinType Sheet()
@@ -166,7 +167,7 @@ public class CoinTypeSheetTests
 
         using var pdf = PdfDocument.Open(h.Dialogs.SavePath);
         var text = string.Concat(pdf.GetPages().Select(p => p.Text));
-        foreach (var field in new[] { "France", "2 euro", "Pessac", $"{8.5m:0.##} g", "2003" })
+        foreach (var field in new[] { "France", "2 euro", "Pessac", "8,5 g", "2003" })
             Assert.Contains(field, text);
     }
 }

@@ -14,6 +14,7 @@ using Xunit;
 namespace EuroDesk.Tests.App;
 
 /// <summary>The collection: a coin added, edited, cropped and deleted; its list, detail and the for-sale list.</summary>
+[Collection("Static language")]
 public class CollectionTests
 {
     private static CoinType Type()
