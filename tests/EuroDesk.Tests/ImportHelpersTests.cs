@@ -41,6 +41,7 @@ public class ImportHelpersTests
     [InlineData("Victory standing l., holding wreath and palm", "La Victoire debout à gauche, tenant couronne et palm")]
     [InlineData("the emperor , seated", "L'empereur, assis")]
     [InlineData("Bust of Marcus Aurelius", "Buste de Marc Aurèle")]
+    [InlineData("Laureate, draped and cuirassed bust of Hadrian r.", "Buste lauré, drapé et cuirassé de Hadrien à droite")]
     [InlineData("  ", null)]
     public void FrenchNumismatics_TranslateDescription(string? english, string? expected) =>
         Assert.Equal(expected, FrenchNumismatics.TranslateDescription(english));
