@@ -89,5 +89,13 @@ public class EditorialOverrideTests
         await db.Overrides.SaveAsync(original, clearObverse: true, reverseImagePath: "/data/images/rev.png");
         var page = await catalogue.GetPageAsync(0, 10);
         Assert.Equal("/data/images/rev.png", Assert.Single(page[0].Images).LocalPath);
+
+        // An image set on its own keeps the text edits saved before it.
+        var edited = await Original(db, type.Id);
+        edited.Mint = "Lisboa";
+        await db.Overrides.SaveAsync(edited);
+        await catalogue.SetTypeImageAsync(type.Id, ImageSide.Obverse, new ImageAsset { LocalPath = "/data/images/set.png" });
+        var shown = (await catalogue.GetByIdAsync(type.Id))!;
+        Assert.Equal(("Lisboa", "/data/images/set.png"), (shown.Mint, shown.Images.Single(i => i.Side == ImageSide.Obverse).LocalPath));
     }
 }

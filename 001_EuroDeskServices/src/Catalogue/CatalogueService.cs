@@ -201,9 +201,9 @@ public class CatalogueService : ICatalogueService
 
     public async Task SetTypeImageAsync(Guid typeId, ImageSide side, ImageAsset image, CancellationToken ct = default)
     {
-        // Only the Id is set on this instance. It is handed to the override service and is never
-        // attached to the context.
-        var dummy = new CoinType { Id = typeId };
+        // The type as shown (saved edits applied), so the override service's diff keeps those
+        // edits; it is untracked and never attached to the context.
+        var dummy = await GetByIdAsync(typeId, ct) ?? new CoinType { Id = typeId };
         // Only the chosen side gets the image path and hash. The other side is passed as null.
         var obvPath = side == ImageSide.Obverse ? image.LocalPath : null;
         var obvSha = side == ImageSide.Obverse ? image.Sha256 : null;
