@@ -123,7 +123,17 @@ public partial class CatalogueViewModel : ViewModelBase
         // rather than being stored.
         _optionsLoaded = true;
         ApplyPreset();
-        await LoadCollectionOverlaysAsync();
+        // Under the gate, since the preset may already have started a reload on the shared
+        // contexts.
+        await _dbGate.WaitAsync();
+        try
+        {
+            await LoadCollectionOverlaysAsync();
+        }
+        finally
+        {
+            _dbGate.Release();
+        }
         await ReloadAsync();
     }
 
@@ -524,8 +534,16 @@ public partial class CatalogueViewModel : ViewModelBase
 
         // Only the current page is changed in place: the item is removed and the total is
         // decremented, floored at 0, without reloading. Page info and navigation stay as they were
-        // until the next reload.
-        await _catalogue.DeleteTypeAsync(item.Id);
+        // until the next reload. The delete goes through the same gate as the reads.
+        await _dbGate.WaitAsync();
+        try
+        {
+            await _catalogue.DeleteTypeAsync(item.Id);
+        }
+        finally
+        {
+            _dbGate.Release();
+        }
         Items.Remove(item);
         if (_detailId == item.Id)
             DetailVisible = false;

@@ -205,137 +205,144 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     {
         IsLoading = true;
 
-        // Runs from the constructor without being awaited, so an exception thrown here is never
-        // observed and IsLoading stays true; the view shows the loading state until every await
-        // below has finished.
-        var t = await _catalogue.GetByIdAsync(_id);
-        // An unknown id sets only NotFound and clears IsLoading; every other property keeps its
-        // field initializer, mostly "—" or empty.
-        if (t is null)
+        // Runs from the constructor without being awaited; the view shows the loading state until
+        // every await below has finished, and a failure is shown instead of being lost.
+        try
         {
-            NotFound = true;
+            var t = await _catalogue.GetByIdAsync(_id);
+            // An unknown id sets only NotFound and clears IsLoading; every other property keeps its
+            // field initializer, mostly "—" or empty.
+            if (t is null)
+            {
+                NotFound = true;
+                IsLoading = false;
+                return;
+            }
+
+            _type = t;
+            Breadcrumb = $"{L.T("DetBreadcrumb")}  ›  {NatureLabel(t.Kind)}";
+            // Empty parts are dropped before joining, so a coin with no denomination and no mint mark
+            // gives just the country, with no trailing " — ".
+            Title = string.Join(" — ", new[]
+            {
+                string.IsNullOrWhiteSpace(t.IssuingCountry) ? L.T("DetCoinFallback") : t.IssuingCountryLocalized,
+                string.Join(", ", new[] { t.Denomination, t.MintMark }.Where(s => !string.IsNullOrWhiteSpace(s)))
+            }.Where(s => !string.IsNullOrWhiteSpace(s)));
+            Subtitle = string.Join(" — ", new[] { NatureLabel(t.Kind), CoinFormat.DateRange(t.DateFrom, t.DateTo) }
+                .Where(s => !string.IsNullOrWhiteSpace(s)));
+
+            Authority = Dash(t.IssuingCountryLocalized);
+            Mint = Dash(t.MintMark);
+            Date = Dash(CoinFormat.DateRange(t.DateFrom, t.DateTo));
+            Material = Dash(t.CompositionLocalized);
+            Denomination = Dash(t.Denomination);
+            Nature = NatureLabel(t.Kind);
+            Weight = t.WeightGrams is null ? "—" : t.WeightGrams.Value.ToString(Fr) + " g";
+            Diameter = t.DiameterMm is null ? "—" : t.DiameterMm.Value.ToString(Fr) + " mm";
+            EdgeInscription = Dash(t.EdgeInscriptionLocalized);
+            // The first non-null of the three wins even if it is blank, so an empty ReferencePrimary
+            // hides a present KmNumber and Dash then shows "—".
+            ReferencePrimary = Dash(t.ReferencePrimary ?? t.KmNumber ?? t.NumistaNumber);
+
+            // Descriptions (traduites si disponibles)
+            ObverseDescription = t.ObverseDescriptionLocalized;
+            ReverseDescription = t.ReverseDescriptionLocalized;
+            GeneralDescription = t.DisplayDescriptionLocalized;
+            HasGeneralDescription = !string.IsNullOrWhiteSpace(t.DisplayDescriptionLocalized);
+
+            // License & source transparency
+            SourceName = t.SourceName;
+            SourceUrl = t.SourceUrl;
+            HasSourceLink = !string.IsNullOrWhiteSpace(t.SourceUrl);
+            // Only the exact, case-sensitive source name "Wikimedia Commons" shows "—"; any other
+            // name, and a null one, shows ODbL-1.0.
+            DataLicense = t.SourceName == "Wikimedia Commons" ? "—" : "ODbL-1.0";
+
+            // Period / group labels
+            PeriodLabel = NatureLabel(t.Kind);
+            GroupLabel = Dash(t.IssuingCountryLocalized);
+
+            // Variants with proper sorting (year numeric, then mint mark)
+            Variants.Clear();
+            // OrderBy puts null years first, since null sorts before any value; mint marks are
+            // compared with the current culture, not ordinally.
+            foreach (var v in t.Variants.OrderBy(v => v.Year).ThenBy(v => v.MintMark))
+            {
+                Variants.Add(new VariantItem(
+                    v.Year?.ToString(Fr) ?? "—",
+                    string.IsNullOrWhiteSpace(v.MintMark) ? "—" : v.MintMark,
+                    v.Mintage is null ? "—" : v.Mintage.Value.ToString("N0", Fr)));
+            }
+            HasVariants = Variants.Count > 0;
+
+            // Falls back to whichever image comes first, so a catalogue entry holding only a reverse
+            // image shows it in both the obverse and reverse slots.
+            var obverse = t.Images.FirstOrDefault(i => i.Side == ImageSide.Obverse) ?? t.Images.FirstOrDefault();
+            // Image fields are set only when an image exists, so they keep their previous values
+            // otherwise; this is harmless only because LoadAsync runs once per instance.
+            var reverse = t.Images.FirstOrDefault(i => i.Side == ImageSide.Reverse);
+            if (obverse is not null)
+            {
+                ObverseImagePath = obverse.LocalPath;
+                HasImage = true;
+                ImageLicense = obverse.LicenseName;
+                ImageCredit = obverse.Creator ?? obverse.CreditLine;
+                ImageSource = obverse.Source;
+            }
+            ReverseImagePath = reverse?.LocalPath;
+            HasReverse = reverse is not null;
+
+            References.Clear();
+            foreach (var r in t.References) References.Add(r);
+
+            ExternalIdentifiers.Clear();
+            foreach (var e in t.ExternalIdentifiers) ExternalIdentifiers.Add(e);
+
+            // Ownership is loaded after the catalogue images on purpose: LoadOwnershipAsync overwrites
+            // the image paths with the user's own photos, so swapping these steps would let catalogue
+            // images hide them.
+            var all = await _collection.GetAllAsync();
+            await LoadOwnershipAsync(all);
+
+            // IssuingCountry is Authority under another name, so the count and ownedInGroup below
+            // use the same key.
+            var total = await _catalogue.CountGroupAsync(t.IssuingCountry);
+            CatalogueCountText = $"{total} {L.T("DetTypesInCatalogue")}";
+
+            // A collection coin whose CoinType is not loaded counts as not in the group, so this
+            // relies on GetAllAsync returning coins with CoinType filled in.
+            int ownedInGroup = all.Count(c => SameCountry(c.CoinType, t));
+
+            OwnedGroupText = ownedInGroup > 0
+                ? $"{ownedInGroup} {L.T("DetOwnedInCollection")}"
+                : L.T("DetNoneInCollection");
+
+            // 14 is the most related types shown; the current id is passed so the service can leave
+            // this coin out.
+            var related = await _catalogue.GetRelatedTypesAsync(_id, t.IssuingCountry, 14);
+            RelatedCoins.Clear();
+            foreach (var r in related)
+            {
+                var img = r.Images.FirstOrDefault(i => i.Side == ImageSide.Obverse) ?? r.Images.FirstOrDefault();
+                RelatedCoins.Add(new RelatedCoinItem(
+                    r.Id,
+                    img?.LocalPath,
+                    Dash(r.Denomination),
+                    CoinFormat.DateRange(r.DateFrom, r.DateTo)));
+            }
+
+            HasRelated = RelatedCoins.Count > 0;
+            // GroupLabel comes from Dash and is never blank, so in practice the title always takes the
+            // "other coins" form, with "—" when the country is unknown.
+            RelatedTitle = string.IsNullOrWhiteSpace(GroupLabel) ? L.T("DetSimilarCoins") : $"{L.T("DetOtherCoins")} · {GroupLabel}";
+
             IsLoading = false;
-            return;
         }
-
-        _type = t;
-        Breadcrumb = $"{L.T("DetBreadcrumb")}  ›  {NatureLabel(t.Kind)}";
-        // Empty parts are dropped before joining, so a coin with no denomination and no mint mark
-        // gives just the country, with no trailing " — ".
-        Title = string.Join(" — ", new[]
+        catch (Exception ex)
         {
-            string.IsNullOrWhiteSpace(t.IssuingCountry) ? L.T("DetCoinFallback") : t.IssuingCountryLocalized,
-            string.Join(", ", new[] { t.Denomination, t.MintMark }.Where(s => !string.IsNullOrWhiteSpace(s)))
-        }.Where(s => !string.IsNullOrWhiteSpace(s)));
-        Subtitle = string.Join(" — ", new[] { NatureLabel(t.Kind), CoinFormat.DateRange(t.DateFrom, t.DateTo) }
-            .Where(s => !string.IsNullOrWhiteSpace(s)));
-
-        Authority = Dash(t.IssuingCountryLocalized);
-        Mint = Dash(t.MintMark);
-        Date = Dash(CoinFormat.DateRange(t.DateFrom, t.DateTo));
-        Material = Dash(t.CompositionLocalized);
-        Denomination = Dash(t.Denomination);
-        Nature = NatureLabel(t.Kind);
-        Weight = t.WeightGrams is null ? "—" : t.WeightGrams.Value.ToString(Fr) + " g";
-        Diameter = t.DiameterMm is null ? "—" : t.DiameterMm.Value.ToString(Fr) + " mm";
-        EdgeInscription = Dash(t.EdgeInscriptionLocalized);
-        // The first non-null of the three wins even if it is blank, so an empty ReferencePrimary
-        // hides a present KmNumber and Dash then shows "—".
-        ReferencePrimary = Dash(t.ReferencePrimary ?? t.KmNumber ?? t.NumistaNumber);
-
-        // Descriptions (traduites si disponibles)
-        ObverseDescription = t.ObverseDescriptionLocalized;
-        ReverseDescription = t.ReverseDescriptionLocalized;
-        GeneralDescription = t.DisplayDescriptionLocalized;
-        HasGeneralDescription = !string.IsNullOrWhiteSpace(t.DisplayDescriptionLocalized);
-
-        // License & source transparency
-        SourceName = t.SourceName;
-        SourceUrl = t.SourceUrl;
-        HasSourceLink = !string.IsNullOrWhiteSpace(t.SourceUrl);
-        // Only the exact, case-sensitive source name "Wikimedia Commons" shows "—"; any other
-        // name, and a null one, shows ODbL-1.0.
-        DataLicense = t.SourceName == "Wikimedia Commons" ? "—" : "ODbL-1.0";
-
-        // Period / group labels
-        PeriodLabel = NatureLabel(t.Kind);
-        GroupLabel = Dash(t.IssuingCountryLocalized);
-
-        // Variants with proper sorting (year numeric, then mint mark)
-        Variants.Clear();
-        // OrderBy puts null years first, since null sorts before any value; mint marks are
-        // compared with the current culture, not ordinally.
-        foreach (var v in t.Variants.OrderBy(v => v.Year).ThenBy(v => v.MintMark))
-        {
-            Variants.Add(new VariantItem(
-                v.Year?.ToString(Fr) ?? "—",
-                string.IsNullOrWhiteSpace(v.MintMark) ? "—" : v.MintMark,
-                v.Mintage is null ? "—" : v.Mintage.Value.ToString("N0", Fr)));
+            IsLoading = false;
+            _notifications.Notify(L.T("CrashAvoided") + " " + ex.Message);
         }
-        HasVariants = Variants.Count > 0;
-
-        // Falls back to whichever image comes first, so a catalogue entry holding only a reverse
-        // image shows it in both the obverse and reverse slots.
-        var obverse = t.Images.FirstOrDefault(i => i.Side == ImageSide.Obverse) ?? t.Images.FirstOrDefault();
-        // Image fields are set only when an image exists, so they keep their previous values
-        // otherwise; this is harmless only because LoadAsync runs once per instance.
-        var reverse = t.Images.FirstOrDefault(i => i.Side == ImageSide.Reverse);
-        if (obverse is not null)
-        {
-            ObverseImagePath = obverse.LocalPath;
-            HasImage = true;
-            ImageLicense = obverse.LicenseName;
-            ImageCredit = obverse.Creator ?? obverse.CreditLine;
-            ImageSource = obverse.Source;
-        }
-        ReverseImagePath = reverse?.LocalPath;
-        HasReverse = reverse is not null;
-
-        References.Clear();
-        foreach (var r in t.References) References.Add(r);
-
-        ExternalIdentifiers.Clear();
-        foreach (var e in t.ExternalIdentifiers) ExternalIdentifiers.Add(e);
-
-        // Ownership is loaded after the catalogue images on purpose: LoadOwnershipAsync overwrites
-        // the image paths with the user's own photos, so swapping these steps would let catalogue
-        // images hide them.
-        var all = await _collection.GetAllAsync();
-        await LoadOwnershipAsync(all);
-
-        // The count is by IssuingCountry, while ownedInGroup below matches on Authority; the two
-        // figures use different keys and can disagree.
-        var total = await _catalogue.CountGroupAsync(t.IssuingCountry);
-        CatalogueCountText = $"{total} {L.T("DetTypesInCatalogue")}";
-
-        // A collection coin whose CoinType is not loaded counts as not in the group, so this
-        // relies on GetAllAsync returning coins with CoinType filled in.
-        int ownedInGroup = all.Count(c => SameCountry(c.CoinType, t));
-
-        OwnedGroupText = ownedInGroup > 0
-            ? $"{ownedInGroup} {L.T("DetOwnedInCollection")}"
-            : L.T("DetNoneInCollection");
-
-        // 14 is the most related types shown; the current id is passed so the service can leave
-        // this coin out.
-        var related = await _catalogue.GetRelatedTypesAsync(_id, t.IssuingCountry, 14);
-        RelatedCoins.Clear();
-        foreach (var r in related)
-        {
-            var img = r.Images.FirstOrDefault(i => i.Side == ImageSide.Obverse) ?? r.Images.FirstOrDefault();
-            RelatedCoins.Add(new RelatedCoinItem(
-                r.Id,
-                img?.LocalPath,
-                Dash(r.Denomination),
-                CoinFormat.DateRange(r.DateFrom, r.DateTo)));
-        }
-
-        HasRelated = RelatedCoins.Count > 0;
-        // GroupLabel comes from Dash and is never blank, so in practice the title always takes the
-        // "other coins" form, with "—" when the country is unknown.
-        RelatedTitle = string.IsNullOrWhiteSpace(GroupLabel) ? L.T("DetSimilarCoins") : $"{L.T("DetOtherCoins")} · {GroupLabel}";
-
-        IsLoading = false;
     }
 
     private static bool SameCountry(CoinType? c, CoinType t)

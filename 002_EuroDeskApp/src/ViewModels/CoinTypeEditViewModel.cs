@@ -77,6 +77,9 @@ public partial class CoinTypeEditViewModel : ViewModelBase
     private bool _obverseCleared;
     private bool _reverseCleared;
 
+    // The load started by the constructor; Save waits for it.
+    private readonly Task _load;
+
     public CoinTypeEditViewModel(
         Guid id,
         ICatalogueService catalogue,
@@ -97,7 +100,7 @@ public partial class CoinTypeEditViewModel : ViewModelBase
         _sp = sp;
         // The load is not awaited, so the form shows empty defaults until it finishes. If the id
         // is not found, the fields stay at those defaults.
-        _ = LoadAsync();
+        _load = LoadAsync();
     }
 
     public static CoinTypeEditViewModel Create(IServiceProvider sp, Guid id) =>
@@ -112,7 +115,18 @@ public partial class CoinTypeEditViewModel : ViewModelBase
 
     private async Task LoadAsync()
     {
-        var type = await _catalogue.GetByIdAsync(_id);
+        CoinType? type;
+        try
+        {
+            type = await _catalogue.GetByIdAsync(_id);
+        }
+        catch (Exception ex)
+        {
+            // The failure is shown at once; the form stays empty and Save, which awaits this load,
+            // fails with it.
+            _notifications.Notify(L.T("CrashAvoided") + " " + ex.Message);
+            throw;
+        }
         if (type is null) return;
 
         // Localized country comes first, then tribe. The localized fallback text is used when both
@@ -162,6 +176,9 @@ public partial class CoinTypeEditViewModel : ViewModelBase
     [RelayCommand]
     private async Task Save()
     {
+        // A failed load fails the save too, through the app's error handler, so the empty form is
+        // never written over the type's values.
+        await _load;
         // This builds a fresh instance from the form fields only. Values not on the form, such as
         // images and localized country, are not carried over. Blank or whitespace fields become
         // null rather than "".

@@ -99,10 +99,12 @@ public partial class CollectionCoinEditView : UserControl
 
         var normX = Math.Clamp((left - offsetX) / displayW, 0, 0.99);
         var normY = Math.Clamp((top - offsetY) / displayH, 0, 0.99);
-        // Capping at 1 - normX keeps the crop inside the image; since normX is at most 0.99, the
-        // upper bound never falls below 0.01, as Math.Clamp requires.
-        var normW = Math.Clamp(CropRect.Width / displayW, 0.01, 1 - normX);
-        var normH = Math.Clamp(CropRect.Height / displayH, 0.01, 1 - normY);
+        // The size runs from the clamped start to the selection's far edge, so a start in the
+        // margin around the image does not stretch the crop. Capping at 1 - normX keeps the crop
+        // inside the image; since normX is at most 0.99, the upper bound never falls below 0.01,
+        // as Math.Clamp requires.
+        var normW = Math.Clamp((left + CropRect.Width - offsetX) / displayW - normX, 0.01, 1 - normX);
+        var normH = Math.Clamp((top + CropRect.Height - offsetY) / displayH - normY, 0.01, 1 - normY);
 
         vm.ApplyCrop(normX, normY, normW, normH);
         ResetSelection();

@@ -4,6 +4,7 @@ using EuroDesk.Core;
 using EuroDesk.Core.Catalogue;
 using EuroDesk.Core.Collection;
 using EuroDesk.Core.Entities;
+using Microsoft.Data.Sqlite;
 using SkiaSharp;
 using UglyToad.PdfPig;
 using Xunit;
@@ -128,6 +129,29 @@ public class CoinTypeSheetTests
         Assert.Equal(File.ReadAllBytes(h.Dialogs.ImagePath), File.ReadAllBytes(sheet.ObverseImagePath));
         Assert.False(sheet.HasReverse);
         Assert.Null(sheet.ReverseImagePath);
+    }
+
+    [Fact]
+    public async Task Edit_OnACatalogueThatFailsToLoad_SaysSo_AndSavingKeepsTheEarlierEdit()
+    {
+        var type = Sheet();
+        using var h = new AppHarness(type);
+        var edited = (await h.Get<ICatalogueService>().GetByIdAsync(type.Id))!;
+        edited.Mint = "Paris";
+        await h.Get<IEditorialOverrideService>().SaveAsync(edited);
+        using (var db = new SqliteConnection("Data Source=" + h.Paths.CatalogDatabase))
+        {
+            db.Open();
+            new SqliteCommand("DROP TABLE CoinVariants", db).ExecuteNonQuery();
+        }
+        var notifications = h.Get<NotificationService>();
+
+        var edit = CoinTypeEditViewModel.Create(h.Services, type.Id);
+        await AppHarness.Until(() => notifications.Message is not null);
+        Assert.StartsWith(L.T("CrashAvoided"), notifications.Message);
+        await Assert.ThrowsAsync<SqliteException>(() => edit.SaveCommand.ExecuteAsync(null));
+
+        Assert.True(await h.Get<IEditorialOverrideService>().HasOverrideAsync(type.Id));
     }
 
     [Fact]

@@ -1,4 +1,7 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Headless;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -132,6 +135,48 @@ public class CollectionTests
         Assert.False(vm.CropVisible);
         using var cropped = SKBitmap.Decode(vm.ObverseImagePath);
         Assert.Equal((8, 8, SKColors.Red), (cropped.Width, cropped.Height, cropped.GetPixel(0, 0)));
+    }
+
+    [Fact]
+    public async Task Crop_DraggedFromTheMarginAboveAWidePhoto_EndsWhereTheSelectionEnds()
+    {
+        var type = Type();
+        using var h = new AppHarness(type);
+        var vm = await NewFromType(h, type.Id);
+        h.Dialogs.ImagePath = Path.Combine(h.Paths.Root, "wide.png");
+        using (var wide = new SKBitmap(32, 16))
+        using (var image = SKImage.FromBitmap(wide))
+        using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
+            File.WriteAllBytes(h.Dialogs.ImagePath, data.ToArray());
+        await vm.PickObverseCommand.ExecuteAsync(null);
+        vm.CropObverseCommand.Execute(null);
+        using var session = HeadlessUnitTestSession.StartNew(typeof(SkiaDrawn));
+
+        await session.Dispatch(() =>
+        {
+            var window = new Window { Width = 900, Height = 900, Content = new CollectionCoinEditView { DataContext = vm } };
+            window.Show();
+            Dispatcher.UIThread.RunJobs();
+            // The 560×560 canvas shows the photo 560×280 from y = 140: the drag starts 40 above it
+            // and ends at half its height.
+            var canvas = window.GetVisualDescendants().OfType<Canvas>().Single(c => c.Name == "CropCanvas");
+            Point At(double x, double y) => canvas.TranslatePoint(new Point(x, y), window)!.Value;
+            window.MouseDown(At(0, 100), MouseButton.Left);
+            window.MouseMove(At(560, 280));
+            window.MouseUp(At(560, 280), MouseButton.Left);
+            window.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, L.T("CceApply")))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        }, CancellationToken.None);
+
+        using var cropped = SKBitmap.Decode(vm.ObverseImagePath);
+        Assert.Equal((32, 8), (cropped.Width, cropped.Height));
+    }
+
+    /// <summary>The app drawn by Skia, so an image control holds the photo's real size.</summary>
+    private static class SkiaDrawn
+    {
+        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<EuroDesk.App.App>()
+            .UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
     }
 
     [Fact]
