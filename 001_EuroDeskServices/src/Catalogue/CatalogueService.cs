@@ -203,14 +203,14 @@ public class CatalogueService : ICatalogueService
     {
         // The type as shown (saved edits applied), so the override service's diff keeps those
         // edits; it is untracked and never attached to the context.
-        var dummy = await GetByIdAsync(typeId, ct) ?? new CoinType { Id = typeId };
+        var shown = await GetByIdAsync(typeId, ct) ?? new CoinType { Id = typeId };
         // Only the chosen side gets the image path and hash. The other side is passed as null.
         var obvPath = side == ImageSide.Obverse ? image.LocalPath : null;
         var obvSha = side == ImageSide.Obverse ? image.Sha256 : null;
         var revPath = side == ImageSide.Reverse ? image.LocalPath : null;
         var revSha = side == ImageSide.Reverse ? image.Sha256 : null;
 
-        await _overrides.SaveAsync(dummy, obvPath, obvSha, revPath, revSha, false, false, ct);
+        await _overrides.SaveAsync(shown, obvPath, obvSha, revPath, revSha, false, false, ct);
     }
 
     public async Task DeleteTypeAsync(Guid id, CancellationToken ct = default)
