@@ -1,3 +1,5 @@
+#pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
+
 using EuroDesk.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
