@@ -54,7 +54,7 @@ public class DashboardService : IDashboardService
 
         // This counts every copy, so duplicates of the same type raise it, unlike
         // CataloguePercent.
-        var collectionTypeCount = collection.Count;
+        var collectionCount = collection.Count;
 
         // Répartition de la collection : la saisie de l'exemplaire prime sur le catalogue.
         var collectionAuthorities = collection.Select(c => Coalesce(c.Authority, c.CoinType?.Authority))
@@ -71,7 +71,7 @@ public class DashboardService : IDashboardService
 
         var stats = new DashboardStats
         {
-            CollectionCount = collectionTypeCount,
+            CollectionCount = collectionCount,
             EstimatedValueTotal = collection.Sum(c => c.EstimatedValue ?? 0m),
             AuthorityCount = collectionAuthorities.Distinct().Count(),
             MintCount = mintNames.Distinct().Count(),
