@@ -69,7 +69,7 @@ public class DashboardService : IDashboardService
         var collectionYears = collection.SelectMany(c =>
             new[] { c.CoinType?.DateFrom, c.CoinType?.DateTo }).Where(y => y.HasValue).Select(y => y!.Value).ToList();
 
-        var stats = new DashboardStats
+        return new DashboardStats
         {
             CollectionCount = collectionCount,
             EstimatedValueTotal = collection.Sum(c => c.EstimatedValue ?? 0m),
@@ -109,8 +109,6 @@ public class DashboardService : IDashboardService
             BasedOnCatalogue = basedOnCatalogue,
             Featured = BuildFeatured(types),
         };
-
-        return stats;
     }
 
     /// <summary>
