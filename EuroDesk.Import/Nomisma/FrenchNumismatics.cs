@@ -262,11 +262,11 @@ public static class FrenchNumismatics
         }
 
         // Terms ordered longest-first so multi-word phrases win over their heads.
-        foreach (var (en2, fr) in Terms)
+        foreach (var (phrase, fr) in Terms)
         {
             // Replacements chain, so later entries also see French already inserted; "the" maps to
             // empty, which leaves double spaces for the tidy step.
-            s = Regex.Replace(s, @"\b" + Regex.Escape(en2) + @"\b", fr, RegexOptions.IgnoreCase);
+            s = Regex.Replace(s, @"\b" + Regex.Escape(phrase) + @"\b", fr, RegexOptions.IgnoreCase);
         }
 
         // Tidy: collapse spaces, fix punctuation spacing, single final period.
