@@ -57,7 +57,7 @@ public static class NomismaUri
         // Keep short all-Roman-numeral / metal codes in their classical upper form.
         if (w.Length <= 4 && (IsRomanNumeral(w) || IsMetalCode(w)))
         {
-            return w.ToUpperInvariantSafe();
+            return w.ToUpperInvariant();
         }
 
         // Only the first letter is raised; the rest of the slug keeps its case.
@@ -86,6 +86,4 @@ public static class NomismaUri
         // An empty word is never taken as a Roman numeral.
         return w.Length > 0;
     }
-
-    private static string ToUpperInvariantSafe(this string s) => s.ToUpperInvariant();
 }
