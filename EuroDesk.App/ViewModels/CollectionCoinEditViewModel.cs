@@ -445,7 +445,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             await _collection.SetProvenanceAsync(existingId, ProvenanceEvents);
         }
 
-        _notifications.Notify("✓ " + (isNew ? L.T("CceSave") : L.T("CceSave")) + " « " + coin.InventoryNumber + " »");
+        _notifications.Notify("✓ " + L.T("CceSave") + " « " + coin.InventoryNumber + " »");
         NavigateToCollection();
     }
 
