@@ -279,7 +279,7 @@ public partial class CatalogueViewModel : ViewModelBase
     private int CurrentPageSize => SelectedPageSize switch
     {
         "50" => 50,
-        "100" => SearchLimit,
+        "100" => 100,
         var s when s == PageSizeAll => int.MaxValue,
         _ => 25,
     };
