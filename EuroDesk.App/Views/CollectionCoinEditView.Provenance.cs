@@ -39,25 +39,25 @@ public partial class CollectionCoinEditView : UserControl
         // once.
         details.Bind(TextBlock.ForegroundProperty, details.GetResourceObservable("TextPrimaryBrush"));
 
-        var country = new Run();
-        country.Bind(Run.TextProperty, new Binding("Date.Year"));
-        details.Inlines!.Add(country);
+        var year = new Run();
+        year.Bind(Run.TextProperty, new Binding("Date.Year"));
+        details.Inlines!.Add(year);
         // Plain spaces keep the four bound details apart on one line.
         details.Inlines.Add(" ");
 
-        var year = new Run();
-        year.Bind(Run.TextProperty, new Binding("AuctionHouse"));
-        details.Inlines.Add(year);
+        var auctionHouse = new Run();
+        auctionHouse.Bind(Run.TextProperty, new Binding("AuctionHouse"));
+        details.Inlines.Add(auctionHouse);
         details.Inlines.Add(" ");
 
-        var value = new Run();
-        value.Bind(Run.TextProperty, new Binding("Collection"));
-        details.Inlines.Add(value);
+        var collection = new Run();
+        collection.Bind(Run.TextProperty, new Binding("Collection"));
+        details.Inlines.Add(collection);
         details.Inlines.Add(" ");
 
-        var mintMark = new Run();
-        mintMark.Bind(Run.TextProperty, new Binding("Seller"));
-        details.Inlines.Add(mintMark);
+        var seller = new Run();
+        seller.Bind(Run.TextProperty, new Binding("Seller"));
+        details.Inlines.Add(seller);
 
         row.Children.Add(details);
 
