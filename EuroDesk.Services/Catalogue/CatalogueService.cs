@@ -146,8 +146,7 @@ public class CatalogueService : ICatalogueService
         if (f is null) return q;
         if (!string.IsNullOrWhiteSpace(f.Country)) q = q.Where(t => t.Authority == f.Country);
         if (!string.IsNullOrWhiteSpace(f.Denomination)) q = q.Where(t => t.Denomination == f.Denomination);
-        // Kind is compared as an int on both sides, so the values match by number.
-        if (f.Kind is { } kind) q = q.Where(t => (int)t.Kind == (int)kind);
+        if (f.Kind is { } kind) q = q.Where(t => t.Kind == kind);
         return q;
     }
 
