@@ -97,7 +97,6 @@ public class EuroCsvImporter
             };
             var rights = Get(row, "rights_status").Trim().ToLowerInvariant();
             var license = NullIfEmpty(Get(row, "license"));
-            var commercial = true;
             var relPath = "reference/" + file.Trim();
 
             // The same file on the same side is attached once, so re-running the manifest adds
@@ -110,7 +109,7 @@ public class EuroCsvImporter
                     SourceUrl = NullIfEmpty(Get(row, "source_url")),
                     Creator = NullIfEmpty(Get(row, "author")),
                     CreditLine = NullIfEmpty(Get(row, "author")),
-                    LicenseName = license, CommercialUseAllowed = commercial,
+                    LicenseName = license, CommercialUseAllowed = true,
                     RequiresAttribution = rights is not ("public" or "pd" or "cc0"),
                     LocalPath = relPath, IsUserOwned = false,
                 });
